@@ -74,7 +74,7 @@ namespace App.Media
             }
             else
             {
-                return CopyReversed(data, startIndex, data.Length);
+                return CopyReversed(data, startIndex, data.Length - startIndex);
             }
         }
 

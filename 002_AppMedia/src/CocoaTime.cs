@@ -10,12 +10,12 @@ namespace App.Media
         public static long CocoaEpochOffset = 978307200;
         public static long CocoaToUnix(long seconds)
         {
-            return seconds - CocoaEpochOffset;
+            return seconds + CocoaEpochOffset;
         }
 
         public static long UnixToCocoa(long seconds)
         {
-            return seconds + CocoaEpochOffset;
+            return seconds - CocoaEpochOffset;
         }
 
         public static DateTime CocoaSecondsToDateTime(double cocoaSeconds)

@@ -79,18 +79,15 @@ namespace App.Media
       {
          if (!IsInvalid)
          {
-            if (!IsClosed)
+            try
             {
-               try
-               {
-                  AMDeviceRelease(handle);
-               }
-               catch
-               {
-               }
-
-               handle = IntPtr.Zero; // to prevent "double-free"
+               AMDeviceRelease(handle);
             }
+            catch
+            {
+            }
+
+            handle = IntPtr.Zero; // to prevent "double-free"
          }
 
          // Always reports success. An exception from AMDeviceRelease is swallowed above.

@@ -1,5 +1,12 @@
+using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using Common.WinInterop.ManagedProgram;
+using Xunit;
+
+// The programs' singletons and settings are shared by the tests, so they run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Backend.Tests
 {
@@ -16,5 +23,20 @@ namespace Backend.Tests
             listener.Stop();
             return port;
         }
+
+        /// <summary>
+        /// Points the programs' work folder at a new folder of this test run.
+        /// </summary>
+        public static string UseTestWorkFolder()
+        {
+            if (workFolder == null)
+            {
+                workFolder = Path.Combine(Path.GetTempPath(), "backend-tests-" + Guid.NewGuid().ToString("N"));
+                AppPaths.WorkDirectoryPath = workFolder;
+            }
+            return workFolder;
+        }
+
+        static string workFolder;
     }
 }

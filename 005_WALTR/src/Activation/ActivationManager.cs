@@ -390,7 +390,7 @@ namespace Activation
                             podCastsLeft--;
                             continue;
 
-                        case TracksSectionType.TvShow:
+                        case TracksSectionType.TVShow:
                         case TracksSectionType.MusicVideo:
                             if (tvShowsLeft <= 0) continue;
 

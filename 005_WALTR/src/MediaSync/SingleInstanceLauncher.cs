@@ -53,7 +53,7 @@ namespace MediaSync
 
         public override int RunFirstInstance(List<string> argsList)
         {
-            var application = new App();
+            var application = new WALTR.App();
             application.InitializeComponent();
             return application.Run();
         }
@@ -95,7 +95,7 @@ namespace MediaSync
                 GoogleAnalytics.MeasurementProtocol.Measurements.IMeasurement exceptionMeasurement =
                     new GoogleAnalytics.MeasurementProtocol.Measurements.Exceptions(ex.Message + " \n" + ex.StackTrace, true, "WALTR PRO", clientId);
 
-                bool sended = App.CurrentApp.LogEvents(exceptionMeasurement);
+                bool sended = WALTR.App.CurrentApp.LogEvents(exceptionMeasurement);
             }
 
             string crashReportFolder = Path.Combine(AppPaths.WorkDirectoryPath, "Crash");

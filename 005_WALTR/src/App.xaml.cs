@@ -1,0 +1,34 @@
+using System.Reflection;
+using System.Windows;
+using Common.Core.Logging;
+using GoogleAnalytics.MeasurementProtocol.Measurements;
+
+namespace WALTR
+{
+    /// <summary>
+    /// The program's WPF application: it opens the main window.
+    /// </summary>
+    public partial class App : Application
+    {
+        public static App CurrentApp
+        {
+            get { return (App) Current; }
+        }
+
+        public static string GetVersion()
+        {
+            return Assembly.GetExecutingAssembly().GetName().Version.ToString();
+        }
+
+        /// <summary>
+        /// This build has no analytics service: the event is written to the program's log and
+        /// nothing is sent.
+        /// </summary>
+        public bool LogEvents(IMeasurement measurement)
+        {
+            var exception = measurement as Exceptions;
+            Logger.Log($"Analytics event not sent: {exception?.Description ?? measurement.GetType().Name}");
+            return false;
+        }
+    }
+}

@@ -26,7 +26,7 @@ namespace Activation
             AppVersion = version.ToString(version.Build > 0 ? 3 : 2);
             LastUpdateCheckString = UpdateService.Current.GetLastUpdateSearchDate()?.ToString("F");
 
-            updateHandler = new UpdateManager("WALTRPRO", "Dratedex", updateConfig, new UpdateProvider());
+            updateHandler = new UpdateManager("WALTRPRO", "Dratedex", updateConfig, new MediaSync.WindowsUpdateSource());
         
             updateHandler.UpdateDownloadStarted += OnUpdateCheckStarted;
             updateHandler.DownloadedNewUpdateInformation += OnDownloadedNewUpdateInformation;
@@ -286,7 +286,7 @@ namespace Activation
         /// </summary>
         private void OnDownloadProgressChanged(object sender, DownloadProgressEventArgs e)
         {
-            var actualProgressValue = Application.Current.Dispatcher.Invoke(() => ProgressValue = e.ProgressPercent, DispatcherPriority.Normal);
+            var actualProgressValue = Application.Current.Dispatcher.Invoke(() => ProgressValue = e.Progress, DispatcherPriority.Normal);
         }
         private void OnDownloadCompleted(object sender, EventArgs e)
         {

@@ -73,7 +73,7 @@ namespace Activation
         public UpdateWindowViewModel()
         {
             _autoUpdater = new UpdateManager("WALTRPRO", "Dratedex",
-                new UpdateSettings(), new UpdateProvider());
+                new UpdateSettings(), new MediaSync.WindowsUpdateSource());
             _autoUpdater.NoUpdatesFound += HandleNoUpdatesFound;
             _autoUpdater.UpdateFound += HandleUpdateFound;
             _autoUpdater.DownloadProgressChanged += HandleDownloadProgressChanged;

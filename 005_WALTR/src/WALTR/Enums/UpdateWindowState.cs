@@ -6,10 +6,14 @@ namespace WALTR.Enums
     public enum UpdateWindowState
     {
         Checking,
+        DownloadingUpdateInfo,
         NoUpdates,
+        UpdateAvailable,
         UpdateAvailableUl,
+        UpdateAvailableUlAlreadyUl,
         Downloading,
         Verifying,
+        Completed,
         ErrorOccurred
     }
 }

@@ -223,7 +223,7 @@ namespace WALTR.Presenters
         {
             State = MainAreaState.Normal;
             UpdateService.Current.SetUserExperiencedWelcome(true);
-            UpdateService.Current.Save();
+            UpdateService.Current.SaveSettings();
         }
 
         /// <summary>
@@ -235,7 +235,7 @@ namespace WALTR.Presenters
             {
                 State = MainAreaState.Normal;
                 UpdateService.Current.SetUserExperiencedWelcome(true);
-                UpdateService.Current.Save();
+                UpdateService.Current.SaveSettings();
             }
             else
             {
@@ -247,7 +247,7 @@ namespace WALTR.Presenters
         {
             State = MainAreaState.Normal;
             UpdateService.Current.SetUserExperiencedWelcome(true);
-            UpdateService.Current.Save();
+            UpdateService.Current.SaveSettings();
             // The welcome is marked as seen before the trial dialog is queued, which only happens
             // when there is no license.
             if (ActivationVm.HasNoLicense())
@@ -272,7 +272,7 @@ namespace WALTR.Presenters
             // This flag stops the delayed popup in LoadDataToModels on later launches. Closing the
             // popup alone does not persist anything.
             UpdateService.Current.SetDeviceRemoved(true);
-            UpdateService.Current.Save();
+            UpdateService.Current.SaveSettings();
         }
 
         void CloseAlttunesPopup()
@@ -415,7 +415,7 @@ namespace WALTR.Presenters
             // Incremented and saved on every call, and RefreshVisualDpi calls this each time it
             // runs.
             UpdateService.Current.SetLaunchCount(++launchCount);
-            UpdateService.Current.Save();
+            UpdateService.Current.SaveSettings();
 
             // Only the persisted welcome flag decides the first screen.
             MainAreaState stateToSet = UpdateService.Current.HasUserExperiencedWelcome()
@@ -429,7 +429,7 @@ namespace WALTR.Presenters
                 if (currentVersion != null)
                 {
                     UpdateService.Current.SetLastLaunchedVersion(currentVersion);
-                    UpdateService.Current.Save();
+                    UpdateService.Current.SaveSettings();
                 }
             }
 

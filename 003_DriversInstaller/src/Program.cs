@@ -130,7 +130,7 @@ namespace DriversInstaller
         {
             // Only the Crash folder under the work directory is created here; nothing is written
             // to it.
-            var sWorkDirectoryPath = Path.Combine(AppDirectories.WorkDirectoryPath, "Crash");
+            var sWorkDirectoryPath = Path.Combine(AppPaths.WorkDirectoryPath, "Crash");
             if (!Directory.Exists(sWorkDirectoryPath))
             {
                 DirectoryInfo dr = Directory.CreateDirectory(sWorkDirectoryPath);

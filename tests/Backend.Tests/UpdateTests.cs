@@ -3,7 +3,7 @@ using System.IO;
 using System.Threading;
 using Activation;
 using MediaSync;
-using Stubs.UpdateFeed;
+using Stubs.FileServer;
 using Xunit;
 
 namespace Backend.Tests
@@ -39,7 +39,7 @@ namespace Backend.Tests
         [InlineData(true, "9.2.0")]
         public void CheckAgainstFeedReadsVersionAndEndsInNoUpdate(bool beta, string feedVersion)
         {
-            using (var server = new UpdateFeedServer(FeedFolder(), TestPorts.Free()))
+            using (var server = new StaticFileServer(FeedFolder(), TestPorts.Free()))
             {
                 var source = new NotingSource();
                 var manager = new UpdateManager("WALTRPRO", "Dratedex", new UpdateSettings { FeedAddress = server.Address, IsUpdateShiningBranch = beta }, source);

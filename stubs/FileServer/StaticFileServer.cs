@@ -1,20 +1,20 @@
-// Stand-in for the update server, which can't be had here: serves the files of one folder over
-// HTTP on 127.0.0.1. A request's path names the file under the folder; a query, when there is
+// Stand-in for the servers that the programs download from, which can't be had here: the update
+// feed and the drivers' setup archive. Serves the files of one folder over HTTP on 127.0.0.1. A request's path names the file under the folder; a query, when there is
 // one, is added to the file name after an underscore (.../updates?status=beta is the file
-// .../updates_status=beta). Run: mono Stubs.UpdateFeed.exe FOLDER PORT
+// .../updates_status=beta). Run: mono Stubs.FileServer.exe FOLDER PORT
 using System;
 using System.IO;
 using System.Net;
 using System.Threading;
 
-namespace Stubs.UpdateFeed
+namespace Stubs.FileServer
 {
-    public sealed class UpdateFeedServer : IDisposable
+    public sealed class StaticFileServer : IDisposable
     {
         private readonly string folder;
         private readonly HttpListener listener = new HttpListener();
 
-        public UpdateFeedServer(string folder, int port)
+        public StaticFileServer(string folder, int port)
         {
             this.folder = folder;
             this.Address = $"http://127.0.0.1:{port}/";
@@ -27,7 +27,7 @@ namespace Stubs.UpdateFeed
 
         public static void Main(string[] args)
         {
-            using (var server = new UpdateFeedServer(args[0], int.Parse(args[1])))
+            using (var server = new StaticFileServer(args[0], int.Parse(args[1])))
             {
                 Console.WriteLine($"Serving {args[0]} at {server.Address}; Enter stops.");
                 Console.ReadLine();

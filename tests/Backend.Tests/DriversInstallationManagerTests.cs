@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Threading;
+using DriversInstaller;
+using Stubs.FileServer;
+using Xunit;
+
+namespace Backend.Tests
+{
+    /// <summary>
+    /// DriversInstallationManager as MainViewModel uses it: one manager per product, started
+    /// with the setup address and watched through its events.
+    /// </summary>
+    public sealed class DriversInstallationManagerTests : IDisposable
+    {
+        readonly string productName = "DriversTest" + Guid.NewGuid().ToString("N");
+        readonly string serverFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+        readonly DriversInstallationManager manager;
+        readonly StaticFileServer server;
+        readonly ManualResetEventSlim ended = new ManualResetEventSlim();
+        readonly List<string> installCommands = new List<string>();
+        readonly List<Error> errors = new List<Error>();
+        bool? finishedWithSetupKept;
+        bool confirmWhileInstalling;
+
+        public DriversInstallationManagerTests()
+        {
+            this.manager = new DriversInstallationManager(this.productName);
+            this.manager.MsIinstallinStarted += command =>
+            {
+                this.installCommands.Add(command);
+                this.confirmWhileInstalling = this.manager.NeedShowAsterisk();
+            };
+            this.manager.DriversInstallationProcessFinished += kept => { this.finishedWithSetupKept = kept; this.ended.Set(); };
+            this.manager.ExceptionOccurs += (list, exception, silence, fromReset) => { this.errors.AddRange(list); this.ended.Set(); };
+            Directory.CreateDirectory(this.serverFolder);
+            this.server = new StaticFileServer(this.serverFolder, TestPorts.Free());
+        }
+
+        public void Dispose()
+        {
+            this.server.Dispose();
+            Directory.Delete(Path.GetDirectoryName(this.CacheFolder), true);
+        }
+
+        string CacheFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dratedex", this.productName, "DriversCache");
+
+        string CachedSetup => Path.Combine(this.CacheFolder, "iTunesSetup.exe");
+
+        static string SetupStandIn => typeof(Stubs.DriverSetup.Program).Assembly.Location;
+
+        Uri ServeArchive(Action<ZipArchive> fill)
+        {
+            using (var archive = new ZipArchive(File.Create(Path.Combine(this.serverFolder, "DriversSetup.zip")), ZipArchiveMode.Create))
+            {
+                fill(archive);
+            }
+            return new Uri(this.server.Address + "DriversSetup.zip");
+        }
+
+        [Fact]
+        public void CachedSetupRunsAtOnceAndEndsFinished()
+        {
+            File.Copy(SetupStandIn, this.CachedSetup);
+
+            this.manager.StartDriverInstallationProcess(new Uri(this.server.Address + "never-asked.zip"));
+
+            Assert.True(this.ended.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Empty(this.errors);
+            Assert.Equal(new[] { $"\"{this.CachedSetup}\" /quiet /norestart" }, this.installCommands);
+            Assert.True(this.confirmWhileInstalling);
+            Assert.True(this.finishedWithSetupKept);
+            Assert.False(this.manager.NeedShowAsterisk());
+        }
+
+        [Fact]
+        public void DownloadedArchiveIsExtractedInstalledAndCleanedUp()
+        {
+            Uri archive = this.ServeArchive(zip => zip.CreateEntryFromFile(SetupStandIn, "iTunesSetup.exe"));
+            var progress = new List<Tuple<ulong, ulong>>();
+            this.manager.DownloadProgressChanged += (current, all) => progress.Add(Tuple.Create(current, all));
+
+            this.manager.StartDriverInstallationProcess(archive);
+
+            Assert.True(this.ended.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Empty(this.errors);
+            Assert.NotEmpty(progress);
+            Assert.Equal((ulong)new FileInfo(Path.Combine(this.serverFolder, "DriversSetup.zip")).Length, progress[progress.Count - 1].Item1);
+            Assert.Equal(progress[progress.Count - 1].Item1, progress[progress.Count - 1].Item2);
+            Assert.Single(this.installCommands);
+            Assert.Equal(new[] { this.CachedSetup }, Directory.GetFiles(this.CacheFolder));
+            Assert.False(this.manager.NeedShowAsterisk());
+        }
+
+        [Fact]
+        public void ForceCancelStopsExtraction()
+        {
+            Uri archive = this.ServeArchive(zip =>
+            {
+                using (Stream entry = zip.CreateEntry("iTunesSetup.exe", CompressionLevel.Optimal).Open())
+                {
+                    var block = new byte[1 << 20];
+                    for (int i = 0; i < 256; i++)
+                    {
+                        entry.Write(block, 0, block.Length);
+                    }
+                }
+            });
+
+            this.manager.StartDriverInstallationProcess(archive);
+            Assert.True(this.manager.NeedShowAsterisk());
+            this.manager.ForceCancel();
+
+            Assert.False(this.ended.Wait(TimeSpan.FromSeconds(3)));
+            Assert.False(File.Exists(this.CachedSetup));
+            Assert.Empty(this.installCommands);
+        }
+
+        [Fact]
+        public void FailedDownloadRaisesErrorAndLeavesClosingUnconfirmed()
+        {
+            this.manager.StartDriverInstallationProcess(new Uri(this.server.Address + "missing.zip"));
+
+            Assert.True(this.ended.IsSet);
+            Assert.Equal("The drivers could not be downloaded.", Assert.Single(this.errors).Message);
+            Assert.Empty(this.installCommands);
+            Assert.False(this.manager.NeedShowAsterisk());
+        }
+    }
+}

@@ -113,7 +113,7 @@ namespace WALTR.Presenters
             get { return ThemeCore.CurrentTheme == Theme.Dark; }
             // Raises the change only when ChangeCurrentTheme reports that the theme actually
             // switched.
-            set { if (ThemeCore.ChangeCurrentTheme(value ? Theme.Dark : Theme.Light)) RaisePropertyChanged("SelectedTheme"); }
+            set { if (ThemeCore.ChangeCurrentTheme(value ? Theme.Dark : Theme.Light)) RaisePropertyChanged("IsDarkTheme"); }
         }
 
         public LocalFolderModel LocalFolder { get; }

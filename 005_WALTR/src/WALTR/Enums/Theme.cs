@@ -1,0 +1,8 @@
+namespace WALTR.Enums
+{
+    public enum Theme
+    {
+        Light,
+        Dark
+    }
+}

@@ -170,10 +170,10 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void AwaitedRequestsEndWithNullOnRefusal()
+        public async System.Threading.Tasks.Task AwaitedRequestsEndWithNullOnRefusal()
         {
-            Assert.Null(ActivationManager.Current.AwaitActivationResult().Result);
-            Assert.Null(ActivationManager.Current.AwaitStatusResult().Result);
+            Assert.Null(await ActivationManager.Current.AwaitActivationResult());
+            Assert.Null(await ActivationManager.Current.AwaitStatusResult());
         }
 
         [Fact]

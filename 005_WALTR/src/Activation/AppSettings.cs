@@ -1,7 +1,4 @@
-using System;
-using System.IO;
 using System.Xml.Serialization;
-using Common.WinInterop.ManagedProgram;
 
 namespace Activation
 {
@@ -25,12 +22,7 @@ namespace Activation
 
         public static AppSettings Current
         {
-            get { return _current ?? (_current = Load()); }
-        }
-
-        private static string SettingsPath
-        {
-            get { return Path.Combine(AppPaths.WorkDirectoryPath, SettingsFileName); }
+            get { return _current ?? (_current = SettingsFile.Load<AppSettings>(SettingsFileName)); }
         }
 
         #endregion
@@ -116,29 +108,9 @@ namespace Activation
             return MoviesLeft < TrialAllowance || TvShowsLeft < TrialAllowance;
         }
 
-        private static AppSettings Load()
-        {
-            try
-            {
-                using (var stream = File.OpenRead(SettingsPath))
-                {
-                    return (AppSettings) new XmlSerializer(typeof(AppSettings)).Deserialize(stream);
-                }
-            }
-            catch (Exception)
-            {
-                // No settings file yet, or an unreadable one: a new trial.
-                return new AppSettings();
-            }
-        }
-
         private void Save()
         {
-            Directory.CreateDirectory(AppPaths.WorkDirectoryPath);
-            using (var stream = File.Create(SettingsPath))
-            {
-                new XmlSerializer(typeof(AppSettings)).Serialize(stream, this);
-            }
+            SettingsFile.Save(SettingsFileName, this);
         }
     }
 }

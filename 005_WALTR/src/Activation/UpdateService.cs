@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Reflection;
 using System.Xml.Serialization;
-using Common.WinInterop.ManagedProgram;
 
 namespace Activation
 {
@@ -22,11 +20,6 @@ namespace Activation
         public static UpdateService Current
         {
             get { return _current ?? (_current = Load()); }
-        }
-
-        private static string SettingsPath
-        {
-            get { return Path.Combine(AppPaths.WorkDirectoryPath, SettingsFileName); }
         }
 
         #endregion
@@ -119,11 +112,7 @@ namespace Activation
 
         public void SaveSettings()
         {
-            Directory.CreateDirectory(AppPaths.WorkDirectoryPath);
-            using (var stream = File.Create(SettingsPath))
-            {
-                new XmlSerializer(typeof(UpdateService)).Serialize(stream, this);
-            }
+            SettingsFile.Save(SettingsFileName, this);
         }
 
         /// <summary>
@@ -131,17 +120,7 @@ namespace Activation
         /// </summary>
         internal static UpdateService Load()
         {
-            try
-            {
-                using (var stream = File.OpenRead(SettingsPath))
-                {
-                    return (UpdateService) new XmlSerializer(typeof(UpdateService)).Deserialize(stream);
-                }
-            }
-            catch (Exception)
-            {
-                return new UpdateService();
-            }
+            return SettingsFile.Load<UpdateService>(SettingsFileName);
         }
     }
 }

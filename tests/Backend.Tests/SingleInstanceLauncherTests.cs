@@ -41,14 +41,6 @@ namespace Backend.Tests
         static ILogger CreateLogger() =>
             (ILogger)typeof(SingleInstanceLauncher).GetMethod("CreateLogger", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
 
-        static string ReadShared(string path)
-        {
-            using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-            {
-                return reader.ReadToEnd();
-            }
-        }
-
         [Theory]
         [InlineData(SingleInstanceImplementation.WcfRemotingBased)]
         [InlineData(SingleInstanceImplementation.Socket)]
@@ -137,7 +129,7 @@ namespace Backend.Tests
 
             Assert.Equal(new[] { "log4.log", "log5.log", "log6.log", "log7.log", "log8.log", "logX.log" },
                 Directory.GetFiles(logs).Select(Path.GetFileName).OrderBy(name => name));
-            Assert.Contains("the program's own line", ReadShared(Path.Combine(logs, "log8.log")));
+            Assert.Contains("the program's own line", TestPorts.ReadShared(Path.Combine(logs, "log8.log")));
         }
     }
 }

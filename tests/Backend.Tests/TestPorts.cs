@@ -38,5 +38,16 @@ namespace Backend.Tests
         }
 
         static string workFolder;
+
+        /// <summary>
+        /// The text of a log file that its logger still holds open.
+        /// </summary>
+        public static string ReadShared(string path)
+        {
+            using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+            {
+                return reader.ReadToEnd();
+            }
+        }
     }
 }

@@ -39,7 +39,7 @@ namespace Backend.Tests
                 host.Close();
             }
 
-            string log = ReadShared(logPath);
+            string log = TestPorts.ReadShared(logPath);
             Assert.Contains("[Info] tests: first kept", log);
             Assert.Contains("[Error] tests: error kept", log);
             Assert.DoesNotContain("then dropped", log);
@@ -69,15 +69,6 @@ namespace Backend.Tests
             finally
             {
                 host.Close();
-            }
-        }
-
-        static string ReadShared(string path)
-        {
-            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            using (var reader = new StreamReader(stream))
-            {
-                return reader.ReadToEnd();
             }
         }
     }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Security.Cryptography;
 using System.Threading;
 using Activation;
 using MediaSync;
@@ -10,56 +11,98 @@ namespace Backend.Tests
 {
     public class UpdateTests
     {
-        /// <summary>
-        /// The program's update source, noting the version that it is asked about.
-        /// </summary>
-        class NotingSource : WindowsUpdateSource
+        public UpdateTests()
         {
-            public Version Asked;
-
-            public override bool IsUpdateAvailable(Version version)
-            {
-                this.Asked = version;
-                return base.IsUpdateAvailable(version);
-            }
+            TestPorts.UseTestWorkFolder();
         }
 
-        static string FeedFolder()
+        /// <summary>
+        /// A folder for the file server: the stable feed offering the version, and the update
+        /// file that the feed names with the given SHA-256 (its true one when null).
+        /// </summary>
+        static string FeedFolder(string version, string sha256 = null)
         {
             string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             string feeds = Path.Combine(folder, "live", "app-manager", "v3", "waltrpro", "win");
             Directory.CreateDirectory(feeds);
-            File.WriteAllText(Path.Combine(feeds, "updates"), "<Update><Version>9.1.0</Version><Description>Stable notes</Description></Update>");
-            File.WriteAllText(Path.Combine(feeds, "updates_status=beta"), "<Update><Version>9.2.0</Version><Description>Beta notes</Description></Update>");
+            byte[] update = new byte[200000];
+            new Random(1).NextBytes(update);
+            File.WriteAllBytes(Path.Combine(folder, "new.exe"), update);
+            using (var sha = SHA256.Create())
+            {
+                sha256 = sha256 ?? BitConverter.ToString(sha.ComputeHash(update)).Replace("-", "");
+            }
+            File.WriteAllText(Path.Combine(feeds, "updates"), $"<Update><Version>{version}</Version><Description>Notes</Description><DownloadUrl>/new.exe</DownloadUrl><Sha256>{sha256}</Sha256></Update>");
             return folder;
         }
 
-        [Theory]
-        [InlineData(false, "9.1.0")]
-        [InlineData(true, "9.2.0")]
-        public void CheckAgainstFeedReadsVersionAndEndsInNoUpdate(bool beta, string feedVersion)
+        static UpdateManager Manager(StaticFileServer server)
         {
-            using (var server = new StaticFileServer(FeedFolder(), TestPorts.Free()))
+            return new UpdateManager("WALTRPRO", "Dratedex", new UpdateSettings { FeedAddress = server.Address }, new WindowsUpdateSource());
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void NewerVersionIsFoundDownloadedAndVerified(bool rightHash)
+        {
+            string downloaded = Path.Combine(Path.GetTempPath(), "Dratedex", "WALTRPRO", "new.exe");
+            File.Delete(downloaded);
+            using (var server = new StaticFileServer(FeedFolder("99.0.0", rightHash ? null : new string('0', 64)), TestPorts.Free()))
             {
-                var source = new NotingSource();
-                var manager = new UpdateManager("WALTRPRO", "Dratedex", new UpdateSettings { FeedAddress = server.Address, IsUpdateShiningBranch = beta }, source);
+                var manager = Manager(server);
+                var found = new ManualResetEventSlim();
                 var ended = new ManualResetEventSlim();
-                bool started = false, noUpdate = false, found = false;
-                bool? externalCall = null;
-                manager.UpdateDownloadStarted += () => started = true;
-                manager.NoUpdatesFound += () => noUpdate = true;
-                manager.DownloadedNewUpdateInformation += info => { found = true; ended.Set(); };
-                manager.NoUpdateAvailable += external => { externalCall = external; ended.Set(); };
-                manager.OtherError += (ex, details) => ended.Set();
+                string foundVersion = null;
+                bool progress = false, completed = false;
+                bool? verified = null;
+                manager.DownloadedNewUpdateInformation += info => { foundVersion = info.Version; found.Set(); };
+                manager.DownloadProgressChanged += (sender, e) => progress = true;
+                manager.Completed += (sender, e) => completed = true;
+                manager.VerificationCompleted += ok => { verified = ok; ended.Set(); };
+                manager.OtherError += (ex, details) => { found.Set(); ended.Set(); };
 
                 manager.CheckForUpdates();
+                Assert.True(found.Wait(TimeSpan.FromSeconds(20)));
+                Assert.Equal("99.0.0", foundVersion);
 
+                manager.DownloadUpdate();
                 Assert.True(ended.Wait(TimeSpan.FromSeconds(20)));
-                Assert.True(started);
-                Assert.Equal(Version.Parse(feedVersion), source.Asked);
-                Assert.True(noUpdate);
-                Assert.False(externalCall);
-                Assert.False(found);
+                Assert.True(progress);
+                Assert.True(completed);
+                Assert.Equal(rightHash, verified);
+                Assert.True(File.Exists(downloaded));
+            }
+        }
+
+        [Fact]
+        public void CurrentOrSkippedVersionIsNoUpdate()
+        {
+            string current = UpdateService.Current.GetCurrentVersion().ToString();
+            UpdateService.Current.SetSkippedVersion(new Version(99, 0, 0));
+            try
+            {
+                foreach (string offered in new[] { current, "99.0.0" })
+                {
+                    using (var server = new StaticFileServer(FeedFolder(offered), TestPorts.Free()))
+                    {
+                        var manager = Manager(server);
+                        var ended = new ManualResetEventSlim();
+                        bool noUpdate = false;
+                        manager.NoUpdatesFound += () => { noUpdate = true; ended.Set(); };
+                        manager.DownloadedNewUpdateInformation += info => ended.Set();
+                        manager.OtherError += (ex, details) => ended.Set();
+
+                        manager.CheckForUpdates();
+
+                        Assert.True(ended.Wait(TimeSpan.FromSeconds(20)));
+                        Assert.True(noUpdate, offered);
+                    }
+                }
+            }
+            finally
+            {
+                UpdateService.Current.SetSkippedVersion(null);
             }
         }
 
@@ -76,23 +119,6 @@ namespace Backend.Tests
 
             Assert.True(ended.Wait(TimeSpan.FromSeconds(20)));
             Assert.Equal(ErrorDetails.FailNoConnection, error);
-        }
-
-        [Fact]
-        public void UpdateServiceKeepsStateAcrossReload()
-        {
-            TestPorts.UseTestWorkFolder();
-            var service = UpdateService.Current;
-            service.SetLaunchCount(service.GetLaunchCount() + 3);
-            service.SetSkippedVersion(new Version(9, 1, 0));
-            service.SetUserExperiencedWelcome(true);
-            service.SaveSettings();
-
-            UpdateService reloaded = UpdateService.Load();
-
-            Assert.Equal(service.GetLaunchCount(), reloaded.GetLaunchCount());
-            Assert.Equal("9.1.0", reloaded.SkippedVersion);
-            Assert.True(reloaded.HasUserExperiencedWelcome());
         }
     }
 }

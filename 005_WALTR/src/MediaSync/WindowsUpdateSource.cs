@@ -24,12 +24,11 @@ namespace MediaSync
         }
 
         /// <summary>
-        /// Always false whatever version is passed, so neither feed ever leads to an update being
-        /// offered.
+        /// A version newer than the running one that the user has not skipped.
         /// </summary>
         public override bool IsUpdateAvailable(Version version)
         {
-            return false;
+            return version > GetCurrentVersion() && version.ToString() != Activation.UpdateService.Current.SkippedVersion;
         }
 
     }

@@ -1,6 +1,7 @@
 using System.Reflection;
 using System.Windows;
 using Common.Core.Logging;
+using Common.Core.WCFHelpers;
 using GoogleAnalytics.MeasurementProtocol.Measurements;
 
 namespace WALTR
@@ -13,6 +14,16 @@ namespace WALTR
         public static App CurrentApp
         {
             get { return (App) Current; }
+        }
+
+        /// <summary>
+        /// The program's own arguments go where a later start's arguments go, once the main window
+        /// that StartupUri opens after this, and its view models, exist.
+        /// </summary>
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            Dispatcher.InvokeAsync(() => ExternalArguments.SetArgs(e.Args));
         }
 
         public static string GetVersion()

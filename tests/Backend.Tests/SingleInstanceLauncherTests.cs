@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using Activation;
 using Common.Core.Logging;
 using Common.Core.WCFHelpers;
 using Common.WinInterop.SingleInstance;
@@ -61,6 +62,27 @@ namespace Backend.Tests
             Assert.Equal(new[] { "WALTRPRO://open?Activation=abc", "second arg" }, ExternalArguments.Args);
             firstThread.Join();
             Assert.Equal(7, firstExitCode);
+        }
+
+        [Fact]
+        public void ArrivingActivationLinkReachesTheLicenceService()
+        {
+            var refusals = new List<ShiningException>();
+            Action<ShiningException> handler = refusals.Add;
+            ActivationManager.Current.OfflineStatusChanged += handler;
+            try
+            {
+                var launcher = new SingleInstanceLauncher();
+                launcher.OnExternalArgumentsArrived(new[] { "/restart", "https://activate?Activation=abc" });
+                Assert.Empty(refusals);
+
+                launcher.OnExternalArgumentsArrived(new[] { "WALTRPRO://activate?Activation=abc" });
+                Assert.Contains("licence can't be checked", Assert.Single(refusals).Message);
+            }
+            finally
+            {
+                ActivationManager.Current.OfflineStatusChanged -= handler;
+            }
         }
 
         [Fact]

@@ -55,6 +55,14 @@ namespace Backend.Tests
                 Assert.Equal(1, trial.TransferredCount);
                 Assert.Equal(0, AppSettings.Current.TvAndMoviesMoviesLeft());
                 Assert.InRange(trial.TimeLeft.TotalDays, 2.9, 3.0);
+
+                // With the allowance used up nothing passes: the notice stays, and no transfer ends.
+                finished = null;
+                limitsExceeded = false;
+                Assert.Empty(TransferHub.Transfer(device, Movies(1)));
+                Assert.True(limitsExceeded);
+                Assert.Null(finished);
+                Assert.Equal(TileState.Normal, device.State);
             }
             finally
             {

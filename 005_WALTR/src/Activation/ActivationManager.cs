@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using AMDeviceLib.Media;
+using Common.Core.WCFHelpers;
 using WALTR.Enums;
 
 namespace Activation
@@ -27,6 +28,7 @@ namespace Activation
         {
             // ReSharper disable once AssignmentInConstructor
             ((ILicenseCore) ILicenseServices.Current).StatusUpdated += LicenseCore_OnStatusUpdated;
+            ExternalArguments.ArgsArrived += ApplyActivationLinks;
         }
 
         /// <summary>
@@ -481,6 +483,16 @@ namespace Activation
             if (body == null || body.Result != 1 || body.ActivationInput == null) return;
 
             IOfflineActivator.Current.ActivateLicense(body.ActivationInput);
+        }
+
+        /// <summary>
+        /// Applies each activation link among the program's arguments; other arguments are
+        /// ignored.
+        /// </summary>
+        private void ApplyActivationLinks(string[] args)
+        {
+            foreach (string arg in args.Where(IsActivationLink))
+                ApplyActivationResult(new ActivationResult { Result = 1, ActivationInput = ExtractActivationInput(arg) });
         }
 
         public bool IsActivationLink(string url)

@@ -58,7 +58,7 @@ namespace WALTR.Presenters
         public string StatusMessage
         {
             get { return mStatusMessage; }
-            private set { mStatusMessage = value; RaisePropertyChanged(nameof(StatusMessage)); }
+            internal set { mStatusMessage = value; RaisePropertyChanged(nameof(StatusMessage)); }
         }
 
         InAppFlowState mInAppFlowState;

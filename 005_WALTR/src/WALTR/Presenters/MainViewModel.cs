@@ -81,6 +81,13 @@ namespace WALTR.Presenters
             TrialVm.ActivationWindowRequested += () => Application.Current.Dispatcher.InvokeAsync(() => ActivationVm.ShowActivationDialog());
             TrialVm.TrialLimitationsExceeded += HandleTrialLimitsReached;
 
+            // An activation link's answer is shown like a typed key's, in the licence dialog.
+            ActivationManager.Current.OfflineStatusChanged += error => Application.Current.Dispatcher.InvokeAsync(() =>
+            {
+                ActivationVm.StatusMessage = error.Message;
+                ActivationVm.ShowActivationDialog();
+            });
+
             TransferHub.CheckActivation = ActivationVm.EnsureActivated;
             TransferHub.TransferringFinished += HandleTransferringFinished;
 

@@ -18,7 +18,7 @@ namespace WALTR
         public static Func<bool> CheckActivation { get; set; }
 
         /// <summary>
-        /// Raised with the items that a transfer handed to the device.
+        /// Raised with the items that a transfer handed to the device, when it handed any.
         /// </summary>
         public static event Action<IList<TransferItem>> TransferringFinished;
 
@@ -41,7 +41,8 @@ namespace WALTR
                 ActivationManager.Current.NotifyTrialStatus(new TrialNotice());
 
             device.State = transferred.Count > 0 ? TileState.Success : TileState.Normal;
-            TransferringFinished?.Invoke(transferred);
+            if (transferred.Count > 0)
+                TransferringFinished?.Invoke(transferred);
             return transferred;
         }
     }

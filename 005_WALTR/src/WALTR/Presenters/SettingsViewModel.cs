@@ -1,5 +1,7 @@
 using System;
+using System.Windows.Input;
 using Activation;
+using WALTR.Windows;
 
 namespace WALTR.Presenters
 {
@@ -8,6 +10,20 @@ namespace WALTR.Presenters
     /// </summary>
     public class SettingsViewModel : ObservableBase
     {
+        public SettingsViewModel()
+        {
+            ShowSettingsCommand = new RelayCommand(x => ShowSettings(), x => true);
+        }
+
         public Action<string> OpenWebsiteRequested { get; set; }
+
+        public ICommand ShowSettingsCommand { get; }
+
+        private void ShowSettings()
+        {
+            var window = SettingsWindow.Current;
+            window.Show();
+            window.Activate();
+        }
     }
 }

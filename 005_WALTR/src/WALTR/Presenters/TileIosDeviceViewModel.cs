@@ -8,6 +8,7 @@ using Activation;
 using AMDeviceLib.Media;
 using Microsoft.Win32;
 using WALTR.Enums;
+using WALTR.Windows;
 
 namespace WALTR.Presenters
 {
@@ -33,6 +34,7 @@ namespace WALTR.Presenters
             ChooseFilesCommand = new RelayCommand(x => ChooseFiles(), x => true);
             ContinueDefaultDropCommand = new RelayCommand(x => ContinueDefaultDrop(), x => true);
             CloseAlternativeAppsPopupCommand = new RelayCommand(x => AlternativeAppsCloseRequested?.Invoke(), x => true);
+            EditMetadataCommand = new RelayCommand<WhereMyFileViewModel>(x => EditMetadata(x), x => true);
         }
 
         #region Popup events
@@ -49,6 +51,7 @@ namespace WALTR.Presenters
         public ICommand ChooseFilesCommand { get; }
         public ICommand ContinueDefaultDropCommand { get; }
         public ICommand CloseAlternativeAppsPopupCommand { get; }
+        public ICommand EditMetadataCommand { get; }
 
         string mTitle;
         public string Title
@@ -86,9 +89,10 @@ namespace WALTR.Presenters
         }
 
         /// <summary>
-        /// The files waiting for the "where my files go" popup to be confirmed.
+        /// The files waiting for the "where my files go" popup to be confirmed, in the order of
+        /// the pending items.
         /// </summary>
-        public WhereMyFileViewModel[] PendingFiles => mPendingItems.Select(item => new WhereMyFileViewModel { MediaType = item.File.TrackType }).ToArray();
+        public WhereMyFileViewModel[] PendingFiles { get; private set; } = new WhereMyFileViewModel[0];
 
         /// <summary>
         /// The files that the device's apps can't play.
@@ -107,12 +111,31 @@ namespace WALTR.Presenters
             RaisePropertyChanged(nameof(UnsupportedFiles));
             mPendingItems = dialog.FileNames.Where(file => TrackTypes.ContainsKey(Path.GetExtension(file)))
                 .Select(file => new TransferItem(new MediaFile(file, TrackTypes[Path.GetExtension(file)]))).ToList();
+            PendingFiles = mPendingItems.Select(item => new WhereMyFileViewModel { MediaType = item.File.TrackType }).ToArray();
             RaisePropertyChanged(nameof(PendingFiles));
 
             if (UnsupportedFiles.Length > 0)
                 AlternativeAppsOpenRequested?.Invoke(this);
             if (mPendingItems.Count > 0)
                 FbwPopupOpenRequested?.Invoke(this);
+        }
+
+        /// <summary>
+        /// Opens the metadata editor on a pending movie or TV show. What it saves is what the
+        /// transfer then sees, its kind included.
+        /// </summary>
+        private void EditMetadata(WhereMyFileViewModel pending)
+        {
+            int index = Array.IndexOf(PendingFiles, pending);
+            if (index < 0)
+                return;
+
+            MediaFile file = mPendingItems[index].File;
+            // The popup would stay on top of the editor, so it is closed while the editor is open.
+            FbwPopupCloseRequested?.Invoke();
+            new MetadataEditorWindow { DataContext = new VideoFileViewModel(file) }.ShowDialog();
+            pending.MediaType = file.TrackType;
+            FbwPopupOpenRequested?.Invoke(this);
         }
 
         private void ContinueDefaultDrop()

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
+using WALTR.Presenters;
 
 namespace WALTR.Windows
 {
@@ -34,6 +35,21 @@ namespace WALTR.Windows
 				return;
 			}
 
+			Close();
+		}
+
+		private void OnDropArtwork( object sender, DragEventArgs e )
+		{
+			var files = e.Data.GetData( DataFormats.FileDrop ) as string[];
+			if ( files != null && files.Length > 0 )
+			{
+				( DataContext as VideoFileViewModel )?.DropArtworkCommand.Execute( files[0] );
+			}
+		}
+
+		private void OnClickSave( object sender, RoutedEventArgs e )
+		{
+			( DataContext as FileViewModelBase )?.SaveToBaseFile();
 			Close();
 		}
 	}

@@ -54,7 +54,7 @@ namespace DriversInstaller
             try
             {
                 this.MsIinstallinStarted?.Invoke(command);
-                using (Process setup = Process.Start(new ProcessStartInfo(this.m_Model.LoadedDriverName, SetupArguments) { UseShellExecute = false }))
+                using (Process setup = Process.Start(new ProcessStartInfo(this.m_Model.LoadedDriverName, SetupArguments) { UseShellExecute = true }))
                 {
                     setup.WaitForExit();
                     if (setup.ExitCode != 0)

@@ -1,5 +1,6 @@
 // Stand-in for the drivers' setup program (iTunesSetup.exe, a Windows installer) that the
-// drivers' archive carries. It installs nothing: it says what it was asked and exits.
+// drivers' archive carries. It installs nothing: it says what it was asked and exits, with the
+// code in the environment variable DRIVER_SETUP_EXIT_CODE when it is set (a failed setup), else 0.
 using System;
 
 namespace Stubs.DriverSetup
@@ -9,7 +10,8 @@ namespace Stubs.DriverSetup
         public static int Main(string[] args)
         {
             Console.WriteLine("Driver setup stand-in asked to run with: " + string.Join(" ", args));
-            return 0;
+            int.TryParse(Environment.GetEnvironmentVariable("DRIVER_SETUP_EXIT_CODE"), out int exitCode);
+            return exitCode;
         }
     }
 }

@@ -95,6 +95,57 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void LeftoversInTheCacheAreCleanedBeforeTheDownload()
+        {
+            File.WriteAllText(this.CachedSetup, "a broken setup");
+            File.WriteAllText(Path.Combine(this.CacheFolder, "DriverTemp"), "a broken download");
+            Uri archive = this.ServeArchive(zip => zip.CreateEntryFromFile(SetupStandIn, "iTunesSetup.exe"));
+            bool downloaded = false;
+            this.manager.DownloadProgressChanged += (current, all) => downloaded = true;
+
+            this.manager.StartDriverInstallationProcess(archive);
+
+            Assert.True(this.ended.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Empty(this.errors);
+            Assert.True(downloaded);
+            Assert.Equal(new[] { this.CachedSetup }, Directory.GetFiles(this.CacheFolder));
+        }
+
+        [Fact]
+        public void FailedSetupRaisesErrorAndLeavesClosingUnconfirmed()
+        {
+            File.Copy(SetupStandIn, this.CachedSetup);
+            Environment.SetEnvironmentVariable("DRIVER_SETUP_EXIT_CODE", "3");
+            try
+            {
+                this.manager.StartDriverInstallationProcess(new Uri(this.server.Address + "never-asked.zip"));
+
+                Assert.True(this.ended.Wait(TimeSpan.FromSeconds(30)));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("DRIVER_SETUP_EXIT_CODE", null);
+            }
+            Assert.Single(this.installCommands);
+            Assert.Equal("The drivers could not be installed.", Assert.Single(this.errors).Message);
+            Assert.Null(this.finishedWithSetupKept);
+            Assert.False(this.manager.NeedShowAsterisk());
+        }
+
+        [Fact]
+        public void ArchiveWithoutSetupRaisesExtractionError()
+        {
+            Uri archive = this.ServeArchive(zip => zip.CreateEntryFromFile(SetupStandIn, "readme.exe"));
+
+            this.manager.StartDriverInstallationProcess(archive);
+
+            Assert.True(this.ended.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal("The drivers could not be extracted.", Assert.Single(this.errors).Message);
+            Assert.Empty(this.installCommands);
+            Assert.False(this.manager.NeedShowAsterisk());
+        }
+
+        [Fact]
         public void ForceCancelStopsExtraction()
         {
             Uri archive = this.ServeArchive(zip =>

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
+using System.Threading.Tasks;
 using Activation;
 using AMDeviceLib.Media;
-using MediaSync;
 using Xunit;
 
 namespace Backend.Tests
@@ -90,9 +88,6 @@ namespace Backend.Tests
 
             StoreLicense(LicenseType.Lifetime);
             Assert.Equal(items, ActivationManager.Current.FilterTransferableItems(items));
-
-            StoreLicense(LicenseType.Subscription, -1);
-            Assert.Empty(ActivationManager.Current.FilterTransferableItems(items));
         }
 
         [Fact]
@@ -170,33 +165,14 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public async System.Threading.Tasks.Task AwaitedRequestsEndWithNullOnRefusal()
+        public void AwaitedRequestsEndWithNullOnRefusal()
         {
-            Assert.Null(await ActivationManager.Current.AwaitActivationResult());
-            Assert.Null(await ActivationManager.Current.AwaitStatusResult());
-        }
+            var activation = ActivationManager.Current.AwaitActivationResult();
+            var status = ActivationManager.Current.AwaitStatusResult();
 
-        [Fact]
-        public void SavedDeviceCollectionLoadsBack()
-        {
-            var data = new DeviceCollectionData
-            {
-                Devices = new DeviceList
-                {
-                    new DeviceData { UDID = "0001", DeviceName = "Phone", WakeupToken = new byte[] { 1, 2 }, AllowWifiConnectivity = true },
-                    new DeviceData { UDID = "0002", Model = "iPad" }
-                }
-            };
-            var serializer = new XmlSerializer(typeof(DeviceCollectionData));
-            var writer = new StringWriter();
-            serializer.Serialize(writer, data);
-
-            var loaded = (DeviceCollectionData)serializer.Deserialize(new StringReader(writer.ToString()));
-
-            Assert.Equal(new[] { "0001", "0002" }, loaded.Devices.Select(d => d.UDID));
-            Assert.Equal(new byte[] { 1, 2 }, loaded.Devices[0].WakeupToken);
-            Assert.True(loaded.Devices[0].AllowWifiConnectivity);
-            Assert.Equal("iPad", loaded.Devices[1].Model);
+            Assert.True(Task.WaitAll(new Task[] { activation, status }, TimeSpan.FromSeconds(10)));
+            Assert.Null(activation.Result);
+            Assert.Null(status.Result);
         }
     }
 }

@@ -23,8 +23,7 @@ namespace Backend.Tests
 
             byte[] otherKey = (byte[])Key.Clone();
             otherKey[0] ^= 0xFF;
-            byte[] wrong = new AesCipher(otherKey, Iv).Decrypt(encrypted, encrypted.Length);
-            Assert.NotEqual(plain, wrong);
+            Assert.Null(new AesCipher(otherKey, Iv).Decrypt(encrypted, encrypted.Length));
         }
 
         [Fact]

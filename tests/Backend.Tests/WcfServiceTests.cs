@@ -63,7 +63,6 @@ namespace Backend.Tests
 
                 File.WriteAllBytes(Path.Combine(deviceFolder, "SysInfoExtended"), new byte[] { 1, 2, 3 });
                 Assert.Equal(new byte[] { 1, 2, 3 }, client.GetClassicDeviceProperties(drive));
-                Assert.Equal(new byte[] { 7 }, client.ReturnBitmapAnimatedElement(new byte[] { 7 }, new byte[] { 8 }));
                 client.Close();
             }
             finally

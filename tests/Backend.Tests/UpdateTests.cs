@@ -54,10 +54,11 @@ namespace Backend.Tests
                 var found = new ManualResetEventSlim();
                 var ended = new ManualResetEventSlim();
                 string foundVersion = null;
-                bool progress = false, completed = false;
+                var progress = new ManualResetEventSlim();
+                bool completed = false;
                 bool? verified = null;
                 manager.DownloadedNewUpdateInformation += info => { foundVersion = info.Version; found.Set(); };
-                manager.DownloadProgressChanged += (sender, e) => progress = true;
+                manager.DownloadProgressChanged += (sender, e) => progress.Set();
                 manager.Completed += (sender, e) => completed = true;
                 manager.VerificationCompleted += ok => { verified = ok; ended.Set(); };
                 manager.OtherError += (ex, details) => { found.Set(); ended.Set(); };
@@ -68,7 +69,7 @@ namespace Backend.Tests
 
                 manager.DownloadUpdate();
                 Assert.True(ended.Wait(TimeSpan.FromSeconds(20)));
-                Assert.True(progress);
+                Assert.True(progress.Wait(TimeSpan.FromSeconds(5)));
                 Assert.True(completed);
                 Assert.Equal(rightHash, verified);
                 Assert.True(File.Exists(downloaded));

@@ -4,6 +4,7 @@ namespace DriversInstaller
 
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
 
     using System.IO;
 
@@ -85,6 +86,8 @@ namespace DriversInstaller
             var application = new App();
 
             application.InitializeComponent();
+            // The user's language replaces lang.xaml where the program has a dictionary for it.
+            Localization.LanguageCore.SetLanguageByCode(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName);
             var resultCode = application.Run();
             // Returns the standard success code whatever App.Run returned.
             return GetStandardSuccessExitCode();

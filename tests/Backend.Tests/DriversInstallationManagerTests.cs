@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.IO;
 using System.IO.Compression;
 using System.Threading;
 using DriversInstaller;
+using DriversInstaller.Enums;
 using Stubs.FileServer;
 using Xunit;
 
@@ -178,6 +180,43 @@ namespace Backend.Tests
             Assert.Equal("The drivers could not be downloaded.", Assert.Single(this.errors).Message);
             Assert.Empty(this.installCommands);
             Assert.False(this.manager.NeedShowAsterisk());
+        }
+
+        [Fact]
+        public void WindowModelShowsTheFailedDownloadThenTheFinishedInstallation()
+        {
+            MainViewModel model = MainViewModel.Current;
+            string cache = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dratedex", "DriversInstaller", "DriversCache");
+            foreach (string file in Directory.GetFiles(cache))
+            {
+                File.Delete(file);
+            }
+            var finished = new ManualResetEventSlim();
+            PropertyChangedEventHandler watch = (sender, args) =>
+            {
+                if (model.State == State.InstallationFinished)
+                {
+                    finished.Set();
+                }
+            };
+            model.PropertyChanged += watch;
+            try
+            {
+                model.ItunesInstallationManager.StartDriverInstallationProcess(new Uri($"http://127.0.0.1:{TestPorts.Free()}/DriversSetup.zip"));
+
+                Assert.Equal(State.ErrorDownload, model.State);
+                Assert.Equal("The drivers could not be downloaded.", model.ErrorText);
+
+                model.ItunesInstallationManager.StartDriverInstallationProcess(this.ServeArchive(zip => zip.CreateEntryFromFile(SetupStandIn, "iTunesSetup.exe")));
+
+                Assert.True(finished.Wait(TimeSpan.FromSeconds(30)));
+                Assert.Equal(100, model.Progress);
+            }
+            finally
+            {
+                model.PropertyChanged -= watch;
+                Directory.Delete(Path.GetDirectoryName(cache), true);
+            }
         }
     }
 }

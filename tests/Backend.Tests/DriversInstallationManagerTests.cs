@@ -47,7 +47,9 @@ namespace Backend.Tests
             Directory.Delete(Path.GetDirectoryName(this.CacheFolder), true);
         }
 
-        string CacheFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dratedex", this.productName, "DriversCache");
+        string CacheFolder => CacheFolderOf(this.productName);
+
+        static string CacheFolderOf(string product) => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dratedex", product, "DriversCache");
 
         string CachedSetup => Path.Combine(this.CacheFolder, "iTunesSetup.exe");
 
@@ -186,7 +188,7 @@ namespace Backend.Tests
         public void WindowModelShowsTheFailedDownloadThenTheFinishedInstallation()
         {
             MainViewModel model = MainViewModel.Current;
-            string cache = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "Dratedex", "DriversInstaller", "DriversCache");
+            string cache = CacheFolderOf("DriversInstaller");
             foreach (string file in Directory.GetFiles(cache))
             {
                 File.Delete(file);

@@ -85,7 +85,7 @@ namespace Hashing
                 aesManaged.IV = ZeroIv;
             }
             aesManaged.Mode = CipherMode.CBC;
-            aesManaged.Padding = PaddingMode.PKCS7;
+            aesManaged.Padding = PaddingMode.None;
             byte[] array2 = null;
             using (MemoryStream memoryStream = new MemoryStream(data))
             {
@@ -149,7 +149,7 @@ namespace Hashing
                 {
                     byte b = data[data.Length - 1];
                     int num = (int)b;
-                    bool flag3 = num < blockSize && num <= data.Length;
+                    bool flag3 = num <= blockSize && num <= data.Length;
                     if (flag3)
                     {
                         byte[] array = new byte[num];

@@ -39,6 +39,8 @@ namespace Hashing
 				fileName = fileName.Replace("\t", "");
 				fileName = fileName.Replace("\v", "");
 				fileName = fileName.Replace("\0", "");
+				// Folder parts that are empty or only dots are dropped, so the name stays inside the download folder.
+				fileName = string.Join("\\", Array.FindAll(fileName.Split('\\'), part => part.Trim('.', ' ').Length > 0));
 			}
 			return fileName;
 		}

@@ -34,6 +34,12 @@ namespace Backend.Tests
 
             Assert.Equal(encrypted, AesCipher.EncryptWithKey(plain, Key, AesCipher.ZeroIv, false));
             Assert.Equal(plain, AesCipher.DecryptWithKey(encrypted, Key, null, true));
+
+            // Text that ends like padding, or fills whole blocks, comes back whole.
+            foreach (byte[] other in new[] { new byte[] { 0x41, 0x42, 0x01 }, Encoding.ASCII.GetBytes("sixteen bytes!!!") })
+            {
+                Assert.Equal(other, AesCipher.DecryptWithKey(AesCipher.EncryptWithKey(other, Key, null, false), Key, null, true));
+            }
         }
     }
 
@@ -119,6 +125,10 @@ namespace Backend.Tests
             Assert.Equal(new[] { "dir\\file0.txt", "dir\\file1.txt" }, downloader.Saved);
             Assert.Equal(new[] { "1/2", "2/2" }, progress);
             Assert.True(completed);
+
+            // A name with folder parts stays inside the download folder.
+            downloader.Download("list:2", "/../songs/./a.txt");
+            Assert.Equal("songs\\a.txt", downloader.Saved[2]);
         }
 
         [Fact]

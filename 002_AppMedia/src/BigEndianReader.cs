@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 
 namespace App.Media
 {
@@ -70,7 +71,7 @@ namespace App.Media
         {
             if (!BitConverter.IsLittleEndian)
             {
-                return data;
+                return data.Skip(startIndex).ToArray();
             }
             else
             {

@@ -261,8 +261,8 @@ namespace App.Media
                switch (callbackInfo.Type)
                {
                   case NotificationType.Connected:
-                     // Each event gets a fresh SafeDeviceHandle around the raw pointer, with no
-                     // retain. Disposing it, or finalizing it when no handler takes it, calls
+                     // Each event gets a fresh SafeDeviceHandle around the raw pointer, which
+                     // retains it. Disposing it, or finalizing it when no handler takes it, calls
                      // AMDeviceRelease.
                      OnDeviceConnected(new SafeDeviceHandle(callbackInfo.Handle), 0);
                      break;

@@ -65,10 +65,14 @@ namespace App.Media
       public SafeDeviceHandle(IntPtr deviceHandle)
          : base(true)
       {
-         // The pointer is stored as given and AMDeviceRetain is not called. This instance takes
-         // over one reference, which ReleaseHandle gives back. Zero and -1 are invalid and are
-         // never released.
+         // A valid pointer is retained, since the notification that hands it in keeps its own
+         // reference. ReleaseHandle gives this one back. Zero and -1 are invalid and are never
+         // retained or released.
          handle = deviceHandle;
+         if (!IsInvalid)
+         {
+            AMDeviceRetain(handle);
+         }
       }
 
       #endregion 

@@ -35,6 +35,12 @@ namespace App.Media
         /// "a/b" and "a//b" are separate keys.
         /// </summary>
         private Dictionary<string, List<AfcFile>> openFiles = new Dictionary<string, List<AfcFile>>();
+        /// <summary>
+        /// How many symbolic links GetFileInfoCore is following now. It follows no more than
+        /// MaxLinkDepth in a chain, so links that point at each other end.
+        /// </summary>
+        private int linkDepth;
+        private const int MaxLinkDepth = 40;
 
         /// <summary>
         /// The service handle goes to the base class. The AFC connection handle is owned here and
@@ -435,15 +441,24 @@ namespace App.Media
                             if (fileType == "S_IFLNK")
                             {
                                 string linkTarget;
-                                // A link entry that has no LinkTarget key is returned as-is, with
+                                // A link entry that has no LinkTarget key, or that is more than
+                                // MaxLinkDepth links down a chain, is returned as-is, with
                                 // st_ifmt still S_IFLNK.
-                                if (result.TryGetValue("LinkTarget", out linkTarget))
+                                if (linkDepth < MaxLinkDepth && result.TryGetValue("LinkTarget", out linkTarget))
                                 {
                                     // A symbolic link is replaced by the information for its
                                     // target, and the call recurses, so a chain of links is
                                     // followed to its end. If the target cannot be read, the
                                     // result is null even though the link itself exists.
-                                    result = GetFileInfoCore(linkTarget);
+                                    linkDepth++;
+                                    try
+                                    {
+                                        result = GetFileInfoCore(linkTarget);
+                                    }
+                                    finally
+                                    {
+                                        linkDepth--;
+                                    }
                                     if (result != null)
                                     {
                                         // In a chain of links, the innermost call sets RealPath
@@ -679,12 +694,13 @@ namespace App.Media
                     childInfo = GetFileInfoCore(childPath);
                     
                     // Children are removed before their folder, because removal works only on
-                    // files and empty folders.
-                    if (IsDirectory(childInfo))
+                    // files and empty folders. A link to a folder (its info has RealPath) is
+                    // removed itself, and what it points at is left alone.
+                    if (IsDirectory(childInfo) && !childInfo.ContainsKey("RealPath"))
                     {
                         result &= DeleteDirectoryCore(childPath);
                     }
-                    else if (IsRegularFile(childInfo))
+                    else if (IsRegularFile(childInfo) || IsDirectory(childInfo))
                     {
                         result &= DeletePathCore(childPath);
                     }
@@ -1630,7 +1646,10 @@ namespace App.Media
                     // VendDocuments request. The secure context is then attached before the client
                     // is built.
                     openResult = AFCConnectionOpen(serviceHandle, 0, out connection);
-                    openResult = ServiceClient.AFCConnectionSetSecureContext(connection, secureContext);
+                    if (openResult == 0)
+                    {
+                        openResult = ServiceClient.AFCConnectionSetSecureContext(connection, secureContext);
+                    }
                     if (openResult != 0)
                     {
                         return null;

@@ -463,7 +463,7 @@ namespace App.Media
                             // Unlock
                             bool unlock = newMediaDatabase.Unlock();
                             // Saved
-                            saved = true;
+                            saved = success;
                         }
                     }
                     // Ignore
@@ -480,7 +480,8 @@ namespace App.Media
 
         /// <summary>
         /// Serializes the library's database with the file's protection key and writes it to the
-        /// device. Returns false when no database is loaded or an exception is thrown.
+        /// device. Returns false when no database is loaded, the write fails or an exception is
+        /// thrown.
         /// </summary>
         internal static bool WriteItunesDatabase(AfcFile file, IMediaLibrary library, Common.Core.Func<byte[], byte[], byte[]> genKey4, out bool isRestored)
         {
@@ -510,11 +511,9 @@ namespace App.Media
                             // isRestored is set by WriteData. Both failure paths below assign it
                             // too, since an out parameter must be set on every return.
                             mediaDB.WriteData(writer, mediaDBKey, genKey4, out isRestored);
-                            bool success = file.WriteAllBytes(encryptedFile, 4096, true);
+                            saved = file.WriteAllBytes(encryptedFile, 4096, true);
                         }
                     }
-
-                    saved = true;
                 }
                 catch (Exception)
                 {

@@ -66,7 +66,7 @@ namespace App.Media
                 ret = null;
             }
 
-            if (ret == null || ret.Length == 0 || cnt == 0)
+            if (ret == null || ret.Length == 0 || cnt <= 0)
             {
                 return null;
             }
@@ -132,7 +132,7 @@ namespace App.Media
                     {
                         data = null;
                     }
-                    if (data == null)
+                    if (data == null || cnt <= 0)
                     {
                         return null;
                     }
@@ -158,7 +158,7 @@ namespace App.Media
                                 cnt = AMDServiceConnectionReceive(serviceHandle, data, _size);
                             }
                         }
-                        while (cnt != 0);
+                        while (cnt > 0);
                         data = list.ToArray();
                     }
                     return data;
@@ -189,7 +189,7 @@ namespace App.Media
                     {
                         data = null;
                     }
-                    if (data == null)
+                    if (data == null || cnt <= 0)
                     {
                         return null;
                     }
@@ -215,7 +215,7 @@ namespace App.Media
                                 cnt = AMDServiceConnectionReceive(handle, data, _size);
                             }
                         }
-                        while (cnt != 0);
+                        while (cnt > 0);
                         data = list.ToArray();
                         list.Clear();
                     }

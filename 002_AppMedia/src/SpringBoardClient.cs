@@ -130,7 +130,7 @@ namespace App.Media
                             cnt = AMDServiceConnectionReceive(serviceHandle, imageData, imageData.Length);
                             if (cnt <= 0)
                             {
-                                break;
+                                return null;
                             }
                             rcTotal = rcTotal + cnt;
                         }

@@ -21,7 +21,7 @@ namespace App.Media
 
       public override bool CanRead
       {
-         get { return c83edf264c03257f1d01e5f7a21c0f9fe; }
+         get { return !c83edf264c03257f1d01e5f7a21c0f9fe; }
       }
 
       #endregion
@@ -103,7 +103,7 @@ namespace App.Media
 
             // A seek happens only when the stream is not already at the position. A non-seekable
             // stream still works for reads and writes at its current position.
-            if ((Position() != position) && !TrySeek(position, SeekOrigin.Begin))
+            if (_stream.CanSeek && (Position() != position) && !TrySeek(position, SeekOrigin.Begin))
             {
                buffer = null;
                return false;
@@ -129,7 +129,7 @@ namespace App.Media
       {
          try
          {
-            if ((Position() != position) && !TrySeek(position, SeekOrigin.Begin))
+            if (_stream.CanSeek && (Position() != position) && !TrySeek(position, SeekOrigin.Begin))
             {
                return false;
             }            

@@ -148,7 +148,8 @@ namespace Activation
 
         private void HandleError(Exception exception, ErrorDetails message)
         {
-            // Raises CheckFailed without changing the current state.
+            // Like a failed verification, an error ends a check or download in progress.
+            _updateWindowState = Enums.UpdateWindowState.ErrorOccurred;
             OnCheckFailed();
         }
 

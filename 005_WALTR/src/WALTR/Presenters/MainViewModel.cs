@@ -301,6 +301,10 @@ namespace WALTR.Presenters
         /// </summary>
         void UpdateTrialIfActivationFailed()
         {
+            // Removed first, so that each handler is subscribed once however often this runs.
+            InAppUpdateVmLazy.Value.NoUpdatesFound -= HandleNoUpdatesFound;
+            InAppUpdateVmLazy.Value.UpdateAvailable -= HandleUpdateAvailable;
+            InAppUpdateVmLazy.Value.CheckFailed -= HandleUpdateCheckFailed;
             InAppUpdateVmLazy.Value.NoUpdatesFound += HandleNoUpdatesFound;
             InAppUpdateVmLazy.Value.UpdateAvailable += HandleUpdateAvailable;
             InAppUpdateVmLazy.Value.CheckFailed += HandleUpdateCheckFailed;

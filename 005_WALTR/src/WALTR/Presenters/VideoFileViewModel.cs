@@ -271,22 +271,21 @@ public class VideoFileViewModel : FileViewModelBase
                 video.MetaData.DescriptionLong = DescriptionLong;
             }
 
-            // Empty cast text leaves the stored list as it is. Parts keep the space after each
-            // comma, so "A, B" gives "A" and " B". The same applies to directors, producers and
-            // screenwriters.
+            // Empty cast text leaves the stored list as it is. Parts are trimmed, so "A, B" gives
+            // "A" and "B". The same applies to directors, producers and screenwriters.
             if ( !string.IsNullOrEmpty( Starring ) )
-                video.MetaData.Cast = Starring.Split( ',' ).ToList();
+                video.MetaData.Cast = Starring.Split( ',' ).Select( name => name.Trim() ).ToList();
 
             video.MetaData.Genre = Genre;
 
             if ( !string.IsNullOrEmpty( Director ) )
-                video.MetaData.Directors = Director.Split( ',' ).ToList();
+                video.MetaData.Directors = Director.Split( ',' ).Select( name => name.Trim() ).ToList();
 
             if ( !string.IsNullOrEmpty( Producers ) )
-                video.MetaData.Producers = Producers.Split( ',' ).ToList();
+                video.MetaData.Producers = Producers.Split( ',' ).Select( name => name.Trim() ).ToList();
 
             if ( !string.IsNullOrEmpty( Screenwriters ) )
-                video.MetaData.ScreenWriters = Screenwriters.Split( ',' ).ToList();
+                video.MetaData.ScreenWriters = Screenwriters.Split( ',' ).Select( name => name.Trim() ).ToList();
 
             // An empty or non-numeric season saves as 1. A file read with season 0 shows it blank,
             // so it is saved back as season 1.

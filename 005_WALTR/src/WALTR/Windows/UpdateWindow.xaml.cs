@@ -118,6 +118,12 @@ namespace WALTR.Windows
 			Height = GetHeightForState();
 			Top = Owner.Top + ( ( Owner.Height - Height ) / 2 );
 			_storyboard = new Storyboard { FillBehavior = FillBehavior.Stop };
+			// The animations stop at their end, so the values they reached are kept as the window's own.
+			_storyboard.Completed += ( s, args ) =>
+			{
+				Height = ( (DoubleAnimation)_storyboard.Children[ 0 ] ).To.Value;
+				Top = ( (DoubleAnimation)_storyboard.Children[ 1 ] ).To.Value;
+			};
 			var height = GetHeightForState();
 			var animHeight = new DoubleAnimation( height, _duration )
 			{

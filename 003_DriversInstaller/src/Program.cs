@@ -9,6 +9,7 @@ namespace DriversInstaller
     using System.IO;
 
     using Common.UI.Themes;
+    using Common.WinInterop.Helpers;
     using Common.WinInterop.ManagedProgram;
     using Common.WinInterop.SingleInstance;
     using Shared;
@@ -131,13 +132,13 @@ namespace DriversInstaller
         //     -false : if unhandled exception has not been handled here (caller will re-thrown the exception).
         public override bool OnUnhandledException(Exception ex)
         {
-            // Only the Crash folder under the work directory is created here; nothing is written
-            // to it.
+            // A crash report is written into the Crash folder under the work directory.
             var sWorkDirectoryPath = Path.Combine(AppPaths.WorkDirectoryPath, "Crash");
             if (!Directory.Exists(sWorkDirectoryPath))
             {
                 DirectoryInfo dr = Directory.CreateDirectory(sWorkDirectoryPath);
             }
+            CrashFiles.CreateCrashReportFile(sWorkDirectoryPath, ex.ToString());
 
             // Reports every exception that gets here as handled, so the caller does not rethrow
             // it.

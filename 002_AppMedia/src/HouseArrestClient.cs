@@ -131,6 +131,8 @@ namespace App.Media
                     if (socket == 0)
                     {
                         client = null;
+                        if (AMDServiceConnectionInvalidate(serviceHandle) == 0)
+                            CoreFoundationBridge.Release(serviceHandle);
                     }
                     else
                     {
@@ -138,6 +140,8 @@ namespace App.Media
                         if (connection == IntPtr.Zero)
                         {
                             client = null;
+                            if (AMDServiceConnectionInvalidate(serviceHandle) == 0)
+                                CoreFoundationBridge.Release(serviceHandle);
                         }
                         else
                         {
@@ -155,6 +159,9 @@ namespace App.Media
                             else
                             {
                                 client = null;
+                                AFCConnectionClose(connection);
+                                if (AMDServiceConnectionInvalidate(serviceHandle) == 0)
+                                    CoreFoundationBridge.Release(serviceHandle);
                             }
                         }
                     }
@@ -328,6 +335,7 @@ namespace App.Media
                         }
                     }
                 }
+                CoreFoundationBridge.Release(operation);
             }
             return result;
         }
@@ -388,6 +396,7 @@ namespace App.Media
                         }
                     }
                 }
+                CoreFoundationBridge.Release(operation);
                 CoreFoundationBridge.Release(pathRef);
             }
             return result;
@@ -476,6 +485,7 @@ namespace App.Media
                         
                     }
                 }
+                CoreFoundationBridge.Release(operation);
                 CoreFoundationBridge.Release(pathRef);
             }
             return result;
@@ -1652,6 +1662,10 @@ namespace App.Media
                     }
                     if (openResult != 0)
                     {
+                        if (connection != IntPtr.Zero)
+                            AFCConnectionClose(connection);
+                        if (AMDServiceConnectionInvalidate(serviceHandle) == 0)
+                            CoreFoundationBridge.Release(serviceHandle);
                         return null;
                     }
                 }

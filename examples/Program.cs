@@ -23,7 +23,7 @@ namespace Example
         {
             var binding = new NetTcpBinding(SecurityMode.None);
 
-            // 006 and 001: the logging service over WCF, and its client.
+            // App.Logging and Animations.Client: the logging service over WCF, and its client.
             string logPath = Path.Combine(Path.GetTempPath(), "example-logging.log");
             File.Delete(logPath);
             var logger = new LoggerToTextFile(logPath);
@@ -45,7 +45,7 @@ namespace Example
                 Console.Write(reader.ReadToEnd());
             }
 
-            // 001: the animation client against the stand-in service.
+            // Animations.Client: the animation client against the stand-in service.
             string drive = Path.Combine(Path.GetTempPath(), "example-classic-drive");
             Directory.CreateDirectory(Path.Combine(drive, "iPod_Control", "Device"));
             File.WriteAllText(Path.Combine(drive, "iPod_Control", "Device", "SysInfoExtended"), "<plist><dict><key>FamilyID</key><integer>11</integer></dict></plist>");
@@ -60,7 +60,7 @@ namespace Example
             animationClient.Close();
             animationHost.Close();
 
-            // 004: AES.
+            // Hashing: AES.
             byte[] key = Encoding.ASCII.GetBytes("0123456789abcdef0123456789abcdef");
             byte[] iv = Encoding.ASCII.GetBytes("fedcba9876543210");
             byte[] plain = Encoding.UTF8.GetBytes("Hello, AES");
@@ -69,7 +69,7 @@ namespace Example
             Console.WriteLine("Decrypted: " + Encoding.UTF8.GetString(new AesCipher(key, iv).Decrypt(encrypted, encrypted.Length)));
             Console.WriteLine("Decrypted with key: " + Encoding.UTF8.GetString(AesCipher.DecryptWithKey(AesCipher.EncryptWithKey(plain, key, null, false), key, null, true)));
 
-            // 002: big-endian numbers and Cocoa times.
+            // App.Media: big-endian numbers and Cocoa times.
             byte[] data = { 0x00, 0x01, 0x00, 0x00, 0x01, 0x00 };
             Console.WriteLine("ReadInt16 at 0: " + BigEndianReader.ReadInt16(data, 0));
             Console.WriteLine("ReadInt32 at 2: " + BigEndianReader.ReadInt32(data, 2));

@@ -25,17 +25,17 @@ namespace Hashing
             {
                 using (MemoryStream memoryStream = new MemoryStream(data))
                 {
-                    using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, aes.CreateDecryptor(aes.Key, aes.IV), CryptoStreamMode.Read))
+                    using (CryptoStream cryptoStream = new CryptoStream(memoryStream, aes.CreateDecryptor(aes.Key, aes.IV), CryptoStreamMode.Read))
                     {
-                        using (MemoryStream memoryStream2 = new MemoryStream())
+                        using (MemoryStream decryptedStream = new MemoryStream())
                         {
-                            byte[] array = new byte[1024];
-                            int num;
-                            while ((num = cryptoStream.Read(array, 0, array.Length)) > 0)
+                            byte[] buffer = new byte[1024];
+                            int bytesRead;
+                            while ((bytesRead = cryptoStream.Read(buffer, 0, buffer.Length)) > 0)
                             {
-                                memoryStream2.Write(array, 0, num);
+                                decryptedStream.Write(buffer, 0, bytesRead);
                             }
-                            result = memoryStream2.ToArray();
+                            result = decryptedStream.ToArray();
                             return result;
                         }
                     }
@@ -53,7 +53,7 @@ namespace Hashing
 
             using (MemoryStream memoryStream = new MemoryStream())
             {
-                using (CryptoStream cryptoStream = new CryptoStream((Stream)memoryStream, aes.CreateEncryptor(aes.Key, aes.IV), CryptoStreamMode.Write))
+                using (CryptoStream cryptoStream = new CryptoStream(memoryStream, aes.CreateEncryptor(aes.Key, aes.IV), CryptoStreamMode.Write))
                 {
                     cryptoStream.Write(data, 0, data.Length);
                     cryptoStream.FlushFinalBlock();
@@ -64,19 +64,17 @@ namespace Hashing
         }
         public static byte[] DecryptWithKey(byte[] data, byte[] key, byte[] iv, bool removePadding)
         {
-            long num = (long)data.Length;
-            bool flag = num % 16L != 0L;
-            if (flag)
+            long length = data.Length;
+            if (length % 16L != 0L)
             {
-                num = num / 16L * 16L;
-                byte[] array = new byte[num];
-                Array.Copy(data, 0L, array, 0L, num);
-                data = array;
+                length = length / 16L * 16L;
+                byte[] wholeBlocks = new byte[length];
+                Array.Copy(data, 0L, wholeBlocks, 0L, length);
+                data = wholeBlocks;
             }
             AesManaged aesManaged = new AesManaged();
             aesManaged.Key = key;
-            bool flag2 = iv != null;
-            if (flag2)
+            if (iv != null)
             {
                 aesManaged.IV = iv;
             }
@@ -86,36 +84,34 @@ namespace Hashing
             }
             aesManaged.Mode = CipherMode.CBC;
             aesManaged.Padding = PaddingMode.None;
-            byte[] array2 = null;
+            byte[] decrypted = null;
             using (MemoryStream memoryStream = new MemoryStream(data))
             {
                 using (CryptoStream cryptoStream = new CryptoStream(memoryStream, aesManaged.CreateDecryptor(aesManaged.Key, aesManaged.IV), CryptoStreamMode.Read))
                 {
-                    using (MemoryStream memoryStream2 = new MemoryStream())
+                    using (MemoryStream decryptedStream = new MemoryStream())
                     {
-                        byte[] array3 = new byte[1024];
-                        int num2;
-                        while ((num2 = cryptoStream.Read(array3, 0, array3.Length)) > 0)
+                        byte[] buffer = new byte[1024];
+                        int bytesRead;
+                        while ((bytesRead = cryptoStream.Read(buffer, 0, buffer.Length)) > 0)
                         {
-                            memoryStream2.Write(array3, 0, num2);
+                            decryptedStream.Write(buffer, 0, bytesRead);
                         }
-                        array2 = memoryStream2.ToArray();
+                        decrypted = decryptedStream.ToArray();
                     }
                 }
             }
-            bool flag3 = removePadding;
-            if (flag3)
+            if (removePadding)
             {
-                array2 = AesCipher.RemovePadding(16, array2);
+                decrypted = AesCipher.RemovePadding(16, decrypted);
             }
-            return array2;
+            return decrypted;
         }
         public static byte[] EncryptWithKey(byte[] data, byte[] key, byte[] iv, bool removePadding)
         {
             AesManaged aesManaged = new AesManaged();
             aesManaged.Key = key;
-            bool flag2 = iv != null;
-            if (flag2)
+            if (iv != null)
             {
                 aesManaged.IV = iv;
             }
@@ -141,28 +137,24 @@ namespace Hashing
         private static byte[] RemovePadding(int blockSize, byte[] data)
         {
             byte[] result = data;
-            bool flag = data != null;
-            if (flag)
+            if (data != null)
             {
-                bool flag2 = data.Length != 0;
-                if (flag2)
+                if (data.Length != 0)
                 {
-                    byte b = data[data.Length - 1];
-                    int num = (int)b;
-                    bool flag3 = num <= blockSize && num <= data.Length;
-                    if (flag3)
+                    byte paddingByte = data[data.Length - 1];
+                    int paddingLength = paddingByte;
+                    if (paddingLength <= blockSize && paddingLength <= data.Length)
                     {
-                        byte[] array = new byte[num];
-                        Array.Copy(data, data.Length - num, array, 0, num);
-                        byte[] array2 = new byte[num];
-                        for (int i = 0; i < num; i++)
+                        byte[] padding = new byte[paddingLength];
+                        Array.Copy(data, data.Length - paddingLength, padding, 0, paddingLength);
+                        byte[] expectedPadding = new byte[paddingLength];
+                        for (int i = 0; i < paddingLength; i++)
                         {
-                            array2[i] = b;
+                            expectedPadding[i] = paddingByte;
                         }
-                        bool flag4 = AesCipher.ByteArraysEqual(array, array2);
-                        if (flag4)
+                        if (AesCipher.ByteArraysEqual(padding, expectedPadding))
                         {
-                            result = new byte[data.Length - num];
+                            result = new byte[data.Length - paddingLength];
                             Array.Copy(data, result, result.Length);
                         }
                     }
@@ -179,8 +171,7 @@ namespace Hashing
             }
             else
             {
-                bool flag = first.Length != second.Length;
-                if (flag)
+                if (first.Length != second.Length)
                 {
                     result = false;
                 }
@@ -188,11 +179,9 @@ namespace Hashing
                 {
                     for (int i = 0; i < first.Length; i++)
                     {
-                        bool flag2 = (int)first[i] != (int)second[i];
-                        if (flag2)
+                        if (first[i] != second[i])
                         {
-                            result = false;
-                            return result;
+                            return false;
                         }
                     }
                     result = true;

@@ -9,11 +9,11 @@ namespace Hashing
 		public delegate void CompletedHandler();
 		public delegate void CancelledHandler();
 		public delegate void ErrorHandler(string message);
-		public event FileDownloaderBase.StatusHandler Status;
-		public event FileDownloaderBase.ProgressHandler Progress;
-		public event FileDownloaderBase.CompletedHandler Completed;
-		public event FileDownloaderBase.CancelledHandler Cancelled;
-		public event FileDownloaderBase.ErrorHandler Error;
+		public event StatusHandler Status;
+		public event ProgressHandler Progress;
+		public event CompletedHandler Completed;
+		public event CancelledHandler Cancelled;
+		public event ErrorHandler Error;
 		public abstract bool CanHandle(string sourcePath);
 		public abstract void Start();
 		public abstract void Start(List<DownloadItem> items);
@@ -63,8 +63,7 @@ namespace Hashing
 					{
 						if (first[i] != second[i])
 						{
-							result = false;
-							return result;
+							return false;
 						}
 					}
 					result = true;
@@ -78,40 +77,35 @@ namespace Hashing
 		}
 		protected void OnProgress(int currentFile, int totalFiles)
 		{
-			bool flag = this.Progress != null;
-			if (flag)
+			if (this.Progress != null)
 			{
 				this.Progress(currentFile, totalFiles);
 			}
 		}
 		protected void OnCancelled()
 		{
-			bool flag = this.Cancelled != null;
-			if (flag)
+			if (this.Cancelled != null)
 			{
 				this.Cancelled();
 			}
 		}
 		protected void OnCompleted()
 		{
-			bool flag = this.Completed != null;
-			if (flag)
+			if (this.Completed != null)
 			{
 				this.Completed();
 			}
 		}
 		protected void OnStatus(string message)
 		{
-			bool flag = this.Status != null;
-			if (flag)
+			if (this.Status != null)
 			{
 				this.Status(message);
 			}
 		}
 		protected void OnError(string message)
 		{
-			bool flag = this.Error != null;
-			if (flag)
+			if (this.Error != null)
 			{
 				this.Error(message);
 			}

@@ -81,13 +81,13 @@ namespace App.Media
 
         public static byte[] CopyReversed(byte[] data, int startIndex, int length)
         {
-            int _rl = length;
-            byte[] _return = new byte[length];
+            int reversedIndex = length;
+            byte[] reversed = new byte[length];
             for (int i = startIndex; i < startIndex + length; i++)
             {
-                _return[--_rl] = data[i];
+                reversed[--reversedIndex] = data[i];
             }
-            return _return;
+            return reversed;
         }
 
         #endregion

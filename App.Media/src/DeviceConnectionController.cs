@@ -181,9 +181,9 @@ namespace App.Media
          // Called after the lock is released because it blocks until the run loop stops.
          // StopDiscovery and the callback need that lock in the meantime. The next line runs only
          // after the loop returns.
-         UInt32 runLoopResult = CFRunLoopRun();
+         CFRunLoopRun();
 
-         Boolean serviceResult = ServiceStarter.c08bd19047b6bcc710ba2b38b410dfce7();
+         ServiceStarter.c08bd19047b6bcc710ba2b38b410dfce7();
       }
 
       /// <summary>
@@ -290,7 +290,7 @@ namespace App.Media
 
          _notificationCallback = new NotificationCallback(OnNotificationReceived);
 
-         Boolean loaded = MobileDeviceLoader.c36c72f5f5ee7320079c4ddba448584a5(1);
+         MobileDeviceLoader.c36c72f5f5ee7320079c4ddba448584a5(1);
       }
    }
 }

@@ -242,10 +242,9 @@ namespace App.Media
                     CloseFilesCore(paths[index]);
                     index++;
                 }
-                int closeResult;
                 // Open files are closed before the connection, since they use it. Per its
                 // declaration, AFCConnectionClose also releases the connection reference.
-                closeResult = AFCConnectionClose(afcConnection);
+                AFCConnectionClose(afcConnection);
                 
                 // Clearing the handle turns a second Close into a no-op, and the released
                 // reference is not used again.

@@ -452,7 +452,7 @@ namespace App.Media
                         // Streams
                         MemoryStream stream = new MemoryStream();
                         // Read
-                        bool old = oldMediaDatabase.ReadAllBytes(stream, 4096, false);
+                        oldMediaDatabase.ReadAllBytes(stream, 4096, false);
                         // Use the stream
                         using (BinaryWriter writer = new BinaryWriter(stream))
                         {
@@ -461,7 +461,7 @@ namespace App.Media
                             // Write to device
                             bool success = newMediaDatabase.WriteAllBytes(stream, 4096, true);
                             // Unlock
-                            bool unlock = newMediaDatabase.Unlock();
+                            newMediaDatabase.Unlock();
                             // Saved
                             saved = success;
                         }
@@ -494,13 +494,13 @@ namespace App.Media
                 try
                 {
                     //Hex 2 binary
-                    var str = file.Attributes.Protection.KeyHex;
+                    var keyHex = file.Attributes.Protection.KeyHex;
                     // Each pair of hex digits becomes one byte, e.g. "0AFF" gives {0x0A, 0xFF}. An
                     // odd trailing digit is dropped by the integer division.
-                    var mediaDBKey = new byte[str.Length / 2];
+                    var mediaDBKey = new byte[keyHex.Length / 2];
                     for (var i = 0; i < mediaDBKey.Length; i++)
                     {
-                        mediaDBKey[i] = Convert.ToByte(str.Substring(2 * i, 2), 16);
+                        mediaDBKey[i] = Convert.ToByte(keyHex.Substring(2 * i, 2), 16);
                     }
 
                     //Write with the key
@@ -545,7 +545,7 @@ namespace App.Media
                     var track = tracksBlock.Tracks.Find(item2 => item2.ID == trackId);
                     if (track != null)
                     {
-                        var didRemove = tracksBlock.Tracks.Remove(track);
+                        tracksBlock.Tracks.Remove(track);
                         // Entries are removed from both playlist blocks. A missing block is passed
                         // as null and skipped in DeleteDataObjectsTrackData.
                         DeleteDataObjectsTrackData(track, mediaDB.Blocks.Find(item => item.Type == ListBlock.ListBlockType.Playlists));

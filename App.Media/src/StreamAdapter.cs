@@ -21,7 +21,7 @@ namespace App.Media
 
       public override bool CanRead
       {
-         get { return !c83edf264c03257f1d01e5f7a21c0f9fe; }
+         get { return !_isClosed; }
       }
 
       #endregion
@@ -53,7 +53,7 @@ namespace App.Media
             if (_stream.CanSeek)
             {
                // The new position is not checked. Success is reported only as true.
-               Int64 newPosition = _stream.Seek(offset, origin);
+               _stream.Seek(offset, origin);
                return true;
             }
 
@@ -176,12 +176,12 @@ namespace App.Media
       {
          // The flag is set before Close. Repeated calls therefore close the stream at most once,
          // and a failing Close is not retried.
-         if (!(c83edf264c03257f1d01e5f7a21c0f9fe))
+         if (!_isClosed)
          {
             try
             {
-               c83edf264c03257f1d01e5f7a21c0f9fe = true;
-               if (!(_leaveOpen))
+               _isClosed = true;
+               if (!_leaveOpen)
                {
                   _stream.Close();
                }

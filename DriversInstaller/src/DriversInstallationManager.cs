@@ -1,5 +1,5 @@
 /// <summary>
-/// Diver installation manager used for deploying of all Appple Mobile Devices drivers
+/// Driver installation manager used for deploying of all Apple Mobile Devices drivers
 /// </summary>
 namespace DriversInstaller
 {
@@ -145,7 +145,7 @@ namespace DriversInstaller
 
                     if (!Directory.Exists(this.m_Model.DriversInstallCacheDir))
                     {
-                        DirectoryInfo dr = Directory.CreateDirectory(this.m_Model.DriversInstallCacheDir);
+                        Directory.CreateDirectory(this.m_Model.DriversInstallCacheDir);
                     }
 
                     this.m_Model.TempDriverName = Path.Combine(this.m_Model.DriversInstallCacheDir, "DriverTemp");
@@ -172,7 +172,7 @@ namespace DriversInstaller
         public bool NeedShowAsterisk()
         {
             // Waits at most one second. If the lock is not taken, the state is read without it.
-            bool isTaken = this.m_ReaderWriterLockSlim.TryEnterWriteLock(1000);
+            this.m_ReaderWriterLockSlim.TryEnterWriteLock(1000);
             try
             {
                 switch (this.state)
@@ -206,7 +206,7 @@ namespace DriversInstaller
         /// </summary>
         public void ForceCancel()
         {
-            bool isTaken = this.m_ReaderWriterLockSlim.TryEnterWriteLock(1000);
+            this.m_ReaderWriterLockSlim.TryEnterWriteLock(1000);
             try
             {
                 switch (this.state)
@@ -262,14 +262,14 @@ namespace DriversInstaller
         {
             this.m_DriversDownloadHelper.DownloadUri = uri;
 
-            var d = new DirectoryInfo(this.m_Model.DriversInstallCacheDir);
+            var cacheDirectory = new DirectoryInfo(this.m_Model.DriversInstallCacheDir);
 
             // A single file is left in place so an existing setup can be reused. More than one
             // file means leftovers, so the content is deleted first, and anything removed is
             // downloaded again.
-            if (d.GetFiles().Length > 1)
+            if (cacheDirectory.GetFiles().Length > 1)
             {
-                bool result = this.m_DriversDownloadHelper.DeleteFolderContent();
+                this.m_DriversDownloadHelper.DeleteFolderContent();
             }
 
             if (File.Exists(this.m_Model.LoadedDriverName))

@@ -89,7 +89,7 @@ namespace DriversInstaller
             application.InitializeComponent();
             // The user's language replaces lang.xaml where the program has a dictionary for it.
             Localization.LanguageCore.SetLanguageByCode(CultureInfo.CurrentUICulture.TwoLetterISOLanguageName);
-            var resultCode = application.Run();
+            application.Run();
             // Returns the standard success code whatever App.Run returned.
             return GetStandardSuccessExitCode();
         }
@@ -133,12 +133,12 @@ namespace DriversInstaller
         public override bool OnUnhandledException(Exception ex)
         {
             // A crash report is written into the Crash folder under the work directory.
-            var sWorkDirectoryPath = Path.Combine(AppPaths.WorkDirectoryPath, "Crash");
-            if (!Directory.Exists(sWorkDirectoryPath))
+            var crashReportFolder = Path.Combine(AppPaths.WorkDirectoryPath, "Crash");
+            if (!Directory.Exists(crashReportFolder))
             {
-                DirectoryInfo dr = Directory.CreateDirectory(sWorkDirectoryPath);
+                Directory.CreateDirectory(crashReportFolder);
             }
-            CrashFiles.CreateCrashReportFile(sWorkDirectoryPath, ex.ToString());
+            CrashFiles.CreateCrashReportFile(crashReportFolder, ex.ToString());
 
             // Reports every exception that gets here as handled, so the caller does not rethrow
             // it.

@@ -125,7 +125,7 @@ namespace DriversInstaller.Localization
                     // Inserting at the old index keeps the same lookup precedence, because later
                     // merged dictionaries override earlier keys.
                     int oldDictIndex = Application.Current.Resources.MergedDictionaries.IndexOf(oldDict);
-                    bool _ = Application.Current.Resources.MergedDictionaries.Remove(oldDict);
+                    Application.Current.Resources.MergedDictionaries.Remove(oldDict);
                     Application.Current.Resources.MergedDictionaries.Insert(oldDictIndex, dict);
                 }
 

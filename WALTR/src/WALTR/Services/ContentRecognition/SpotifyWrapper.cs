@@ -5,7 +5,7 @@ using System.Linq;
 
 namespace WALTR.Services.ContentRecognition
 {
-    internal class SpotifyWrapper : ArtworkDetectorBase
+    internal partial class SpotifyWrapper : ArtworkDetectorBase
     {
         /// <summary>
         /// Fills info from the first search result whose album artist matches the given artist,
@@ -14,7 +14,7 @@ namespace WALTR.Services.ContentRecognition
         /// </summary>
         private void QueryByTitleAndArtist(ref TrackInfo info, string title, string artist)
         {
-            List<string> list = new List<string>();
+            List<string> queryArtists = new List<string>();
             // Candidate artists get the same RRL normalisation as the query. The equality test
             // against result artists below depends on both sides agreeing.
             string search = RRL(artist + " " + title, true);
@@ -22,23 +22,23 @@ namespace WALTR.Services.ContentRecognition
             {
                 // A comma split takes precedence, so a name containing both ',' and '&' is split
                 // only on commas.
-                list = artist.Split(',').ToList();
-                for (int i = 0; i < list.Count; i++)
+                queryArtists = artist.Split(',').ToList();
+                for (int i = 0; i < queryArtists.Count; i++)
                 {
-                    list[i] = RRL(list[i], true);
+                    queryArtists[i] = RRL(queryArtists[i], true);
                 }
             }
             else if (artist.Contains('&'))
             {
-                list = artist.Split('&').ToList();
-                for (int i = 0; i < list.Count; i++)
+                queryArtists = artist.Split('&').ToList();
+                for (int i = 0; i < queryArtists.Count; i++)
                 {
-                    list[i] = RRL(list[i], true);
+                    queryArtists[i] = RRL(queryArtists[i], true);
                 }
             }
             else
             {
-                list.Add(RRL(artist, true));
+                queryArtists.Add(RRL(artist, true));
             }
 
             bool find = false;
@@ -69,9 +69,9 @@ namespace WALTR.Services.ContentRecognition
                             cyrillicName = ConvertToLatin(artistName);
                         }
 
-                        foreach (string str in list)
+                        foreach (string queryArtist in queryArtists)
                         {
-                            if (str.Equals(artistName))
+                            if (queryArtist.Equals(artistName))
                             {
                                 // A result matched by several artists is listed once, and results
                                 // keep their search order.
@@ -85,7 +85,7 @@ namespace WALTR.Services.ContentRecognition
                             }
                             if (isCyrillicFind)
                             {
-                                if (str.Equals(cyrillicName))
+                                if (queryArtist.Equals(cyrillicName))
                                 {
                                     if (!tracksIndexes.Contains(key))
                                     {
@@ -103,28 +103,27 @@ namespace WALTR.Services.ContentRecognition
                     {
                         for (int key = 0; key < tracksIndexes.Count; key++)
                         {
-                            // Despite its name, this holds the normalised track name.
-                            string newArtist = RRL(spotifyReturner.Data["tracks"]["items"][tracksIndexes[key]]["name"].ToString(), false);
+                            string trackName = RRL(spotifyReturner.Data["tracks"]["items"][tracksIndexes[key]]["name"].ToString(), false);
 
                             // A name with inner '+' separators matches only if every piece occurs
                             // in the title. For example, pieces "love" and "song" against "Love
-                            // Song" give index 2 of 2. Names with a leading or trailing '+' go
+                            // Song" give 2 of 2. Names with a leading or trailing '+' go
                             // straight to the containment checks.
-                            if (newArtist.Contains("+"))
+                            if (trackName.Contains("+"))
                             {
-                                if (!newArtist.StartsWith("+"))
+                                if (!trackName.StartsWith("+"))
                                 {
-                                    if (!newArtist.EndsWith("+"))
+                                    if (!trackName.EndsWith("+"))
                                     {
-                                        List<string> cachedArtists = newArtist.Split('+').ToList();
-                                        int index = 0;
-                                        foreach (string artists in cachedArtists)
+                                        List<string> trackNamePieces = trackName.Split('+').ToList();
+                                        int matchedPieces = 0;
+                                        foreach (string piece in trackNamePieces)
                                         {
                                             // This is a substring test, so "song" also counts
                                             // inside "songs".
-                                            if (title.ToLower().Contains(artists)) index++;
+                                            if (title.ToLower().Contains(piece)) matchedPieces++;
                                         }
-                                        if (index == cachedArtists.Count)
+                                        if (matchedPieces == trackNamePieces.Count)
                                         {
                                             find = true;
                                             info.Artist = spotifyReturner.Data["tracks"]["items"][tracksIndexes[key]]["artists"][0]["name"]?.ToString();
@@ -144,7 +143,7 @@ namespace WALTR.Services.ContentRecognition
 
                             // Containment is tried in both directions: the track name within the
                             // title, then the title within the track name.
-                            if (newArtist.Contains(title.ToLower()))
+                            if (trackName.Contains(title.ToLower()))
                             {
                                 find = true;
                                 info.Artist = spotifyReturner.Data["tracks"]["items"][tracksIndexes[key]]["artists"][0]["name"]?.ToString();
@@ -156,7 +155,7 @@ namespace WALTR.Services.ContentRecognition
                                 break;
                             }
 
-                            if (title.ToLower().Contains(newArtist))
+                            if (title.ToLower().Contains(trackName))
                             {
                                 find = true;
                                 info.Artist = spotifyReturner.Data["tracks"]["items"][tracksIndexes[key]]["artists"][0]["name"]?.ToString();

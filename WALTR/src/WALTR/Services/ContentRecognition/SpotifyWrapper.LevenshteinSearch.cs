@@ -22,30 +22,30 @@ namespace WALTR.Services.ContentRecognition
             string albumTitle = null;
             string trackName = null;
             string artworkSQ = null;
-            string linkToAlbumSpotify = null;
+            string albumYear = null;
             int trackNumber = 0;
 
-            var linkToTrackSpotify = LoadString($"https://api.spotify.com/v1/search?query={validationTitle}&type=track&limit=10&access_token={_token}");
+            var searchResponse = LoadString($"https://api.spotify.com/v1/search?query={validationTitle}&type=track&limit=10&access_token={_token}");
 
-            if (!string.IsNullOrEmpty(linkToTrackSpotify))
+            if (!string.IsNullOrEmpty(searchResponse))
             {
                 // String test on the raw response skips deserializing when the search reports zero
                 // hits; it relies on that exact spacing around the colon.
-                if (!linkToTrackSpotify.Contains("total\" : 0"))
+                if (!searchResponse.Contains("total\" : 0"))
                 {
-                    dynamic jsonSpotifyFoundMusic = new JavaScriptSerializer().Deserialize<dynamic>(linkToTrackSpotify);
+                    dynamic jsonSpotifyFoundMusic = new JavaScriptSerializer().Deserialize<dynamic>(searchResponse);
                     if (!jsonSpotifyFoundMusic.Equals(null))
                     {
                         // At most 10 items, because the query asks for limit=10.
-                        int maxToFinds = jsonSpotifyFoundMusic["tracks"]["items"].Length;
+                        int itemCount = jsonSpotifyFoundMusic["tracks"]["items"].Length;
                         // Starts above the threshold of 1, so the first candidate is examined.
-                        int lengthDifference = 100;
+                        int artistDistance = 100;
 
-                        for (int i = 0; i < maxToFinds; i++)
+                        for (int i = 0; i < itemCount; i++)
                         {
                             // Also ends the loop after the fallback match below, whose break
                             // leaves only the inner foreach.
-                            if(lengthDifference <= 1)
+                            if(artistDistance <= 1)
                             {
                                 break;
                             }
@@ -81,16 +81,16 @@ namespace WALTR.Services.ContentRecognition
                                         {
                                             // The artist must be within one edit of the album's
                                             // first artist, e.g. "adelle" vs "adele" gives 1.
-                                            lengthDifference = GetLevenshteinDistance(validationArtist, RRL(jsonSpotifyFoundMusic["tracks"]["items"][i]["album"]["artists"][0]["name"].ToString(), false));
+                                            artistDistance = GetLevenshteinDistance(validationArtist, RRL(jsonSpotifyFoundMusic["tracks"]["items"][i]["album"]["artists"][0]["name"].ToString(), false));
                                             
-                                            if (lengthDifference <= 1)
+                                            if (artistDistance <= 1)
                                             {
                                                 wasFound = true;
                                                 artistName = jsonSpotifyFoundMusic["tracks"]["items"][i]["artists"][0]["name"]?.ToString();
                                                 trackName = jsonSpotifyFoundMusic["tracks"]["items"][i]["name"]?.ToString();
                                                 albumTitle = jsonSpotifyFoundMusic["tracks"]["items"][i]["album"]["name"]?.ToString();
                                                 artworkSQ = jsonSpotifyFoundMusic["tracks"]["items"][i]["album"]["images"][0]["url"]?.ToString();
-                                                linkToAlbumSpotify = GetAlbumYear(jsonSpotifyFoundMusic["tracks"]["items"][i]["album"]["href"]?.ToString());
+                                                albumYear = GetAlbumYear(jsonSpotifyFoundMusic["tracks"]["items"][i]["album"]["href"]?.ToString());
                                                 trackNumber = jsonSpotifyFoundMusic["tracks"]["items"][i]["track_number"];
                                                 break;
                                             }
@@ -106,15 +106,15 @@ namespace WALTR.Services.ContentRecognition
                             {
                                 if (trackNameBuffer.Contains(item))
                                 {
-                                    lengthDifference = GetLevenshteinDistance(validationArtist, RRL(jsonSpotifyFoundMusic["tracks"]["items"][i]["album"]["artists"][0]["name"].ToString(), false));
-                                    if (lengthDifference <= 1)
+                                    artistDistance = GetLevenshteinDistance(validationArtist, RRL(jsonSpotifyFoundMusic["tracks"]["items"][i]["album"]["artists"][0]["name"].ToString(), false));
+                                    if (artistDistance <= 1)
                                     {
                                         wasFound = true;
                                         artistName = jsonSpotifyFoundMusic["tracks"]["items"][i]["artists"][0]["name"]?.ToString();
                                         trackName = jsonSpotifyFoundMusic["tracks"]["items"][i]["name"]?.ToString();
                                         albumTitle = jsonSpotifyFoundMusic["tracks"]["items"][i]["album"]["name"]?.ToString();
                                         artworkSQ = jsonSpotifyFoundMusic["tracks"]["items"][i]["album"]["images"][0]["url"]?.ToString();
-                                        linkToAlbumSpotify = GetAlbumYear(jsonSpotifyFoundMusic["tracks"]["items"][i]["album"]["href"]?.ToString());
+                                        albumYear = GetAlbumYear(jsonSpotifyFoundMusic["tracks"]["items"][i]["album"]["href"]?.ToString());
                                         trackNumber = jsonSpotifyFoundMusic["tracks"]["items"][i]["track_number"];
                                         break;
                                     }
@@ -125,9 +125,8 @@ namespace WALTR.Services.ContentRecognition
                 }
             }
 
-            // When nothing matched this holds false, five nulls and 0. The sixth value is
-            // GetAlbumYear's result.
-            return new Tuple<bool, string, string, string, string, string, int>(wasFound, artistName, trackName, albumTitle, artworkSQ, linkToAlbumSpotify, trackNumber);
+            // When nothing matched this holds false, five nulls and 0.
+            return new Tuple<bool, string, string, string, string, string, int>(wasFound, artistName, trackName, albumTitle, artworkSQ, albumYear, trackNumber);
         }
     }
 }

@@ -195,7 +195,7 @@ namespace Activation
             // SetState overrides it.
             _errorState = UpdateWindowState.Checking; 
             // Invoke is synchronous, so the State test below sees the reset made on the UI thread.
-            var result = Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)UpdateDisplayData);
+            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)UpdateDisplayData);
             // A new check is not started while an update is shown, downloading or verifying.
             if(State == UpdateWindowState.UpdateAvailable || State == UpdateWindowState.UpdateAvailableUl 
                 || State == UpdateWindowState.Downloading || State == UpdateWindowState.Verifying)
@@ -212,7 +212,7 @@ namespace Activation
         public void SetState(UpdateWindowState errorState)
         {
             _errorState = errorState;
-            var result = Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
+            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
             {
                 if (!UpdateWindow.Current.IsLoaded)
                 {
@@ -237,12 +237,12 @@ namespace Activation
         private void OnUpdateCheckStarted()
         {
             var now = DateTime.Now;
-            var i1 = UpdateService.Current.SetSearchDone(now);
+            UpdateService.Current.SetSearchDone(now);
             UpdateService.Current.SaveSettings();
 
             LastUpdateCheckString = now.ToString("F");
 
-            var updateState = Application.Current.Dispatcher.Invoke(() =>
+            Application.Current.Dispatcher.Invoke(() =>
             {
                 return State = UpdateWindowState.DownloadingUpdateInfo;
             }, DispatcherPriority.Normal);
@@ -250,7 +250,7 @@ namespace Activation
         private void OnDownloadedNewUpdateInformation(UpdateInfo updateInfo)
         {
             var now = DateTime.Now;
-            var i1 = UpdateService.Current.SetSearchDone(now);
+            UpdateService.Current.SetSearchDone(now);
             UpdateService.Current.SaveSettings();
 
             Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() => {
@@ -286,11 +286,11 @@ namespace Activation
         /// </summary>
         private void OnDownloadProgressChanged(object sender, DownloadProgressEventArgs e)
         {
-            var actualProgressValue = Application.Current.Dispatcher.Invoke(() => ProgressValue = e.Progress, DispatcherPriority.Normal);
+            Application.Current.Dispatcher.Invoke(() => ProgressValue = e.Progress, DispatcherPriority.Normal);
         }
         private void OnDownloadCompleted(object sender, EventArgs e)
         {
-            var finalState = Application.Current.Dispatcher.Invoke(() => State = UpdateWindowState.Completed, DispatcherPriority.Normal);
+            Application.Current.Dispatcher.Invoke(() => State = UpdateWindowState.Completed, DispatcherPriority.Normal);
         }
 
         private void OnNoUpdateAvailable(bool externalCall)
@@ -302,14 +302,14 @@ namespace Activation
                 return;
             }
             // Otherwise the no-update outcome is shown as an error with the certificate message.
-            var finalState = Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() => {
+            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() => {
                 State = UpdateWindowState.ErrorOccurred;
                 ErrorText = "Error occurred: The latest update certificate could not be verified.";
             }));
         }
         private void OnOtherError(Exception ex, ErrorDetails errorCode)
         {
-            var state = Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
+            Application.Current.Dispatcher.Invoke(DispatcherPriority.Normal, (Action)(() =>
             {
                 State = UpdateWindowState.ErrorOccurred;
                 // Only connection and download failures get their own text, and every other code

@@ -92,7 +92,7 @@ namespace Activation
             _updateWindowState = Enums.UpdateWindowState.Checking;
             // Invoke runs synchronously on the UI dispatcher, so the bound progress is zero before
             // the check starts.
-            double progressValue = Application.Current.Dispatcher.Invoke(
+            Application.Current.Dispatcher.Invoke(
                 new Func<double>(ResetProgress)
                 , System.Windows.Threading.DispatcherPriority.Normal);
             _autoUpdater.CheckForUpdates();
@@ -122,8 +122,7 @@ namespace Activation
             // has run.
             Application.Current.Dispatcher.Invoke(new Func<double>(delegate()
             {
-                double value = e.Progress;
-                return ProgressValue = value;
+                return ProgressValue = e.Progress;
             }), System.Windows.Threading.DispatcherPriority.Normal);
         }
 

@@ -95,14 +95,14 @@ namespace MediaSync
                 GoogleAnalytics.MeasurementProtocol.Measurements.IMeasurement exceptionMeasurement =
                     new GoogleAnalytics.MeasurementProtocol.Measurements.Exceptions(ex.Message + " \n" + ex.StackTrace, true, "WALTR PRO", clientId);
 
-                bool sended = WALTR.App.CurrentApp.LogEvents(exceptionMeasurement);
+                WALTR.App.CurrentApp.LogEvents(exceptionMeasurement);
             }
 
             string crashReportFolder = Path.Combine(AppPaths.WorkDirectoryPath, "Crash");
             // The report file is written into this folder, so it must exist first.
             if (!Directory.Exists(crashReportFolder))
             {
-                DirectoryInfo directoryInfo = Directory.CreateDirectory(crashReportFolder);
+                Directory.CreateDirectory(crashReportFolder);
             }
 
             var reportLocation = CrashFiles.CreateCrashReportFile(crashReportFolder, ex.Message);
@@ -116,7 +116,7 @@ namespace MediaSync
             string logsFolder = Path.Combine(AppPaths.WorkDirectoryPath, "Logs");
             // The logs location is only passed when the Logs folder exists.
             string logsParameter = Directory.Exists(logsFolder) ? $"/LogsLocation \"{logsFolder}\"" : string.Empty;
-            string crashReportUrl = $"https://api.dratedex.com/live/app-manager/v3/WPW/win/helper/crash";
+            string crashReportUrl = "https://api.dratedex.com/live/app-manager/v3/WPW/win/helper/crash";
 
             Process crashReporter = new Process();
             crashReporter.StartInfo = new ProcessStartInfo("CrashReporter.exe",

@@ -326,7 +326,7 @@ namespace WALTR.Presenters
                 State = mSelectedTileState
             };
 
-            Devices.Add((IAppleDevice)item);
+            Devices.Add(item);
 
             Task.Run(() =>
             {
@@ -358,8 +358,8 @@ namespace WALTR.Presenters
         void RemoveSelectedDevice(TileIosDeviceViewModel device)
         {
             // A null device or one that is not in the collection is ignored.
-            if (device != null && Devices.Contains((IAppleDevice)device))
-                Devices.Remove((IAppleDevice)device);
+            if (device != null && Devices.Contains(device))
+                Devices.Remove(device);
         }
 
         void TileDeviceViewModelOnFbwPopupOpenRequested(TileIosDeviceViewModel provider)

@@ -289,16 +289,16 @@ public class VideoFileViewModel : FileViewModelBase
 
             // An empty or non-numeric season saves as 1. A file read with season 0 shows it blank,
             // so it is saved back as season 1.
-            video.MetaData.SeasonNumber = long.TryParse( SeasonNumber, out var seasonnumber ) ? seasonnumber : 1;
+            video.MetaData.SeasonNumber = long.TryParse( SeasonNumber, out var seasonNumber ) ? seasonNumber : 1;
 
             // The episode is written only when it parses and differs from the stored id, and only
             // then is the track number reset to 0. Empty or non-numeric input keeps the stored
             // episode.
-            if ( long.TryParse( EpisodeNumber, out var result ) )
+            if ( long.TryParse( EpisodeNumber, out var episodeNumber ) )
             {
-                if ( video.MetaData.EpisodeSortId != result )
+                if ( video.MetaData.EpisodeSortId != episodeNumber )
                 {
-                    video.MetaData.EpisodeSortId = result;
+                    video.MetaData.EpisodeSortId = episodeNumber;
                     video.MetaData.TrackNumber = 0;
                 }
             }

@@ -20,15 +20,15 @@ namespace WALTR.VisualHelpers
 			// that case Mockup stays null and the constructor still succeeds, so code that draws
 			// these parts has to allow for a null Mockup or Screenshot. RelativeOrAbsolute accepts
 			// a plain relative path as well as the pack URIs used below.
-			if (Uri.TryCreate(mockupPath, UriKind.RelativeOrAbsolute, out Uri uri))
+			if (Uri.TryCreate(mockupPath, UriKind.RelativeOrAbsolute, out Uri mockupUri))
 			{
-				Mockup = uri;
+				Mockup = mockupUri;
 			}
 			// This is parsed separately from the mockup path, so if one path fails the other
 			// property is still set.
-			if (Uri.TryCreate(screenshotPath, UriKind.RelativeOrAbsolute, out Uri uri2))
+			if (Uri.TryCreate(screenshotPath, UriKind.RelativeOrAbsolute, out Uri screenshotUri))
 			{
-				Screenshot = uri2;
+				Screenshot = screenshotUri;
 			}
 		}
 

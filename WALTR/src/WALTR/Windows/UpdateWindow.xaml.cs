@@ -69,14 +69,14 @@ namespace WALTR.Windows
 		public static void WindowStateChanged( DependencyObject obj,
 			DependencyPropertyChangedEventArgs args )
 		{
-			var xIn = obj as UpdateWindow;
-			if ( xIn != null )
+			var window = obj as UpdateWindow;
+			if ( window != null )
 			{
 				// Changes made before Loaded are ignored because the storyboard is only created in
 				// OnLoaded.
-				if ( xIn.IsLoaded )
+				if ( window.IsLoaded )
 				{
-					xIn.Animate();
+					window.Animate();
 				}
 			}
 		}
@@ -96,15 +96,15 @@ namespace WALTR.Windows
 		private static void IsSpoilerExpandedChanged( DependencyObject obj,
 			DependencyPropertyChangedEventArgs args )
 		{
-			var xIn = obj as UpdateWindow;
-			if ( xIn != null )
+			var window = obj as UpdateWindow;
+			if ( window != null )
 			{
-				if ( xIn.IsLoaded )
+				if ( window.IsLoaded )
 				{
 					// Only UpdateAvailable has a height that depends on the spoiler.
-					if ( xIn.State == UpdateWindowState.UpdateAvailable )
+					if ( window.State == UpdateWindowState.UpdateAvailable )
 					{
-						xIn.Animate();
+						window.Animate();
 					}
 				}
 			}

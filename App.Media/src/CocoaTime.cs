@@ -21,7 +21,7 @@ namespace App.Media
         public static DateTime CocoaSecondsToDateTime(double cocoaSeconds)
         {
             // Cocoa timestamp is seconds past 2001-01-01
-            System.DateTime dtDateTime = new DateTime(2001, 1, 1, 0, 0, 0, 0);
+            DateTime dtDateTime = new DateTime(2001, 1, 1, 0, 0, 0, 0);
             dtDateTime = dtDateTime.AddSeconds(cocoaSeconds);
             return dtDateTime;
         }
@@ -30,7 +30,7 @@ namespace App.Media
         {
             //create Timespan by subtracting the Cocoa epoch
             //from the value provided
-            System.DateTime dtDateTime = new DateTime(2001, 1, 1, 0, 0, 0, 0);
+            DateTime dtDateTime = new DateTime(2001, 1, 1, 0, 0, 0, 0);
 
             TimeSpan span = value- dtDateTime;
 

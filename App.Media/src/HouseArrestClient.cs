@@ -790,7 +790,7 @@ namespace App.Media
             // The inverse of the conversion in GetModifiedTime. One second after the epoch gives
             // 1,000,000,000. The subtraction ignores DateTimeKind, so a local time is sent as
             // though it were UTC. The value is expected to be at or after the epoch.
-            ulong nanoseconds = (ulong)((modifiedTime - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds * (double)1e9);
+            ulong nanoseconds = (ulong)((modifiedTime - new DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds * 1e9);
             IntPtr operation;
             operation = AFCOperationCreateSetModTime(IntPtr.Zero, pathRef, nanoseconds, IntPtr.Zero);
             
@@ -987,7 +987,7 @@ namespace App.Media
                     // Sizes the first request as the smaller of one chunk and the whole file. With
                     // a 10,000-byte file and chunkSize 4096, the requests are 4096, 4096 and 1808,
                     // after which toRead becomes 0 and the loop ends.
-                    int toRead = (length - offset) > (long)chunkSize ? chunkSize : (int)(length - offset);
+                    int toRead = (length - offset) > chunkSize ? chunkSize : (int)(length - offset);
                     
                     // A zero-length file, or a chunkSize of 0, gives toRead 0, so the loop never
                     // runs. The method then returns true with nothing written, unless cancellation
@@ -1007,7 +1007,7 @@ namespace App.Media
                             // Recomputes the next request from the bytes still missing. Using ">="
                             // here and ">" above gives the same size, because the two only differ
                             // when exactly one chunk remains.
-                            toRead = (length - offset) >= (long)chunkSize ? chunkSize : (int)(length - offset);
+                            toRead = (length - offset) >= chunkSize ? chunkSize : (int)(length - offset);
                             
                             proceed = !cancelation.IsCancelationRequested;
 
@@ -1493,7 +1493,7 @@ namespace App.Media
 
             // The raw service handle is wrapped in a service connection. Zero or a negative value
             // means failure, and no request is sent.
-            long connectionValue = AMDServiceConnectionCreate(serviceHandle, System.IntPtr.Zero, System.IntPtr.Zero);
+            long connectionValue = AMDServiceConnectionCreate(serviceHandle, IntPtr.Zero, IntPtr.Zero);
             if (connectionValue <= 0)
                 return null;
             
@@ -1685,7 +1685,7 @@ namespace App.Media
         {
             // Serialized text that is empty returns false before anything is written. The caller
             // then sees the same failure as a failed send.
-            if (System.String.IsNullOrEmpty(plist.ToString()))
+            if (String.IsNullOrEmpty(plist.ToString()))
                 return false;
 
             // The prefix counts UTF-8 bytes, not characters, so it is taken from the encoded array

@@ -101,7 +101,7 @@ namespace App.Media
         internal static string CreateTempFilePath(string pathInLibrary, TracksSectionType sectionType)
         {
             // Create a temp name
-            return string.Format(@"/AirlockTemp/{0}{1}", Guid.NewGuid().ToString(), Path.GetExtension(pathInLibrary));
+            return string.Format(TempFolderPath + "/{0}{1}", Guid.NewGuid().ToString(), Path.GetExtension(pathInLibrary));
         }
 
         /// <summary>

@@ -334,12 +334,12 @@ namespace WALTR.Presenters
                 // Scales 118 px at 96 DPI to the current DPI. For example, at 144 DPI it is 1.5 ×
                 // 118 = 177 px.
                 var scaleCoefficient = VisualHelper.DpiX / 96d;
-                var width = (int)Math.Round(118 * scaleCoefficient);
+                var height = (int)Math.Round(118 * scaleCoefficient);
                 var image = new System.Windows.Media.Imaging.BitmapImage();
 
                 image.BeginInit();
                 image.UriSource = path;
-                image.DecodePixelHeight = width;
+                image.DecodePixelHeight = height;
                 // OnLoad decodes the image during EndInit, so it can be frozen while still on the
                 // pool thread.
                 image.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;

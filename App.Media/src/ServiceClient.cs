@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
-using DL = System.Diagnostics.Debug;
 
 namespace App.Media
 {
@@ -52,63 +51,63 @@ namespace App.Media
         internal byte[] ReceiveBytes(long size)
         {
             if (size <= 0) return null;
-            byte[] ret;
-            int cnt = 0;
+            byte[] buffer;
+            int received = 0;
 
             try
             {
-                ret = new byte[size];
+                buffer = new byte[size];
                 System.Threading.Thread.Sleep(1);
-                cnt = AMDServiceConnectionReceive(serviceHandle, ret, size);
+                received = AMDServiceConnectionReceive(serviceHandle, buffer, size);
             }
             catch
             {
-                ret = null;
+                buffer = null;
             }
 
-            if (ret == null || ret.Length == 0 || cnt <= 0)
+            if (buffer == null || buffer.Length == 0 || received <= 0)
             {
                 return null;
             }
-            else if (cnt == size)
+            else if (received == size)
             {
-                return ret;
+                return buffer;
             }
             else
             {
                 List<byte> list = new List<byte>();
                 do
                 {
-                    if (size > cnt)
+                    if (size > received)
                     {
-                        for (int i = 0; i < cnt; i++)
+                        for (int i = 0; i < received; i++)
                         {
-                            list.Add(ret[i]);
+                            list.Add(buffer[i]);
                         }
                     }
                     else
                     {
                         for (int i = 0; i < size; i++)
                         {
-                            list.Add(ret[i]);
+                            list.Add(buffer[i]);
                         }
                     }
 
-                    if (cnt == size)
+                    if (received == size)
                     {
                         break;
                     }
                     else
                     {
-                        size = size - cnt;
-                        ret = new byte[size];
-                        cnt = AMDServiceConnectionReceive(serviceHandle, ret, size);
+                        size = size - received;
+                        buffer = new byte[size];
+                        received = AMDServiceConnectionReceive(serviceHandle, buffer, size);
                     }
                 }
-                while (cnt > 0);
-                ret = list.ToArray();
+                while (received > 0);
+                buffer = list.ToArray();
                 list.Clear();
-                return ret;
+                return buffer;
             }
         }
 
@@ -119,46 +118,46 @@ namespace App.Media
             {
                 Array.Reverse(data, 0, data.Length);
 
-                int _size = BitConverter.ToInt32(data, 0);
-                int cnt = 0;
-                if (_size > 0)
+                int size = BitConverter.ToInt32(data, 0);
+                int received = 0;
+                if (size > 0)
                 {
                     try
                     {
-                        data = new byte[_size];
-                        cnt = AMDServiceConnectionReceive(serviceHandle, data, _size);
+                        data = new byte[size];
+                        received = AMDServiceConnectionReceive(serviceHandle, data, size);
                     }
                     catch
                     {
                         data = null;
                     }
-                    if (data == null || cnt <= 0)
+                    if (data == null || received <= 0)
                     {
                         return null;
                     }
 
-                    if (cnt != _size)
+                    if (received != size)
                     {
                         List<byte> list = new List<byte>();
                         do
                         {
-                            for (int i = 0; i < cnt; i++)
+                            for (int i = 0; i < received; i++)
                             {
                                 list.Add(data[i]);
                             }
 
-                            if (cnt == _size)
+                            if (received == size)
                             {
                                 break;
                             }
                             else
                             {
-                                _size = _size - cnt;
-                                data = new byte[_size];
-                                cnt = AMDServiceConnectionReceive(serviceHandle, data, _size);
+                                size = size - received;
+                                data = new byte[size];
+                                received = AMDServiceConnectionReceive(serviceHandle, data, size);
                             }
                         }
-                        while (cnt > 0);
+                        while (received > 0);
                         data = list.ToArray();
                     }
                     return data;
@@ -169,66 +168,66 @@ namespace App.Media
 
         internal static object ReceivePlist(IntPtr handle)
         {
-            object ret;
+            object plist;
 
             byte[] data = new byte[4];
             if (AMDServiceConnectionReceive(handle, data, 4) == 4)
             {
                 Array.Reverse(data, 0, data.Length);
 
-                int _size = BitConverter.ToInt32(data, 0);
-                int cnt = 0;
-                if (_size > 0)
+                int size = BitConverter.ToInt32(data, 0);
+                int received = 0;
+                if (size > 0)
                 {
                     try
                     {
-                        data = new byte[_size];
-                        cnt = AMDServiceConnectionReceive(handle, data, _size);
+                        data = new byte[size];
+                        received = AMDServiceConnectionReceive(handle, data, size);
                     }
                     catch
                     {
                         data = null;
                     }
-                    if (data == null || cnt <= 0)
+                    if (data == null || received <= 0)
                     {
                         return null;
                     }
 
-                    if (cnt != _size)
+                    if (received != size)
                     {
                         List<byte> list = new List<byte>();
                         do
                         {
-                            for (int i = 0; i < cnt; i++)
+                            for (int i = 0; i < received; i++)
                             {
                                 list.Add(data[i]);
                             }
 
-                            if (cnt == _size)
+                            if (received == size)
                             {
                                 break;
                             }
                             else
                             {
-                                _size = _size - cnt;
-                                data = new byte[_size];
-                                cnt = AMDServiceConnectionReceive(handle, data, _size);
+                                size = size - received;
+                                data = new byte[size];
+                                received = AMDServiceConnectionReceive(handle, data, size);
                             }
                         }
-                        while (cnt > 0);
+                        while (received > 0);
                         data = list.ToArray();
                         list.Clear();
                     }
 
                     try
                     {
-                        ret = PlistSerializer.ReadCFPlist(data);
+                        plist = PlistSerializer.ReadCFPlist(data);
                     }
                     catch
                     {
-                        ret = null;
+                        plist = null;
                     }
-                    return ret;
+                    return plist;
                 }
             }
             return null;
@@ -240,15 +239,15 @@ namespace App.Media
             {
                 return false;
             }
-            long msg_len = data.Length;
-            byte[] _host_to_net = BitConverter.GetBytes(msg_len);
-            _host_to_net = BigEndianReader.CopyReversed(_host_to_net, 0, 4);
+            long length = data.Length;
+            byte[] lengthBytes = BitConverter.GetBytes(length);
+            lengthBytes = BigEndianReader.CopyReversed(lengthBytes, 0, 4);
 
-            if (AMDServiceConnectionSend(serviceHandle, _host_to_net, 4) != 4)
+            if (AMDServiceConnectionSend(serviceHandle, lengthBytes, 4) != 4)
             {
                 return false;
             }
-            return AMDServiceConnectionSend(serviceHandle, data, msg_len) == msg_len;
+            return AMDServiceConnectionSend(serviceHandle, data, length) == length;
         }
 
         internal bool SendBytes(byte[] data, long size)
@@ -265,39 +264,39 @@ namespace App.Media
             bool isData = data != null;
             bool isList = data is List<object>;
             bool isDict = data is Dictionary<string, object>;
-            byte[] _data = null;
+            byte[] plistBytes = null;
             if (isData)
             {
                 if (isList || isDict)
                 {
                     string xml = PlistSerializer.WriteCFPlist(data);
-                    _data = UTF8Encoding.UTF8.GetBytes(xml);
+                    plistBytes = UTF8Encoding.UTF8.GetBytes(xml);
                 }
             }
 
-            if (_data == null)
+            if (plistBytes == null)
             {
                 return false;
             }
-            long msg_len = _data.Length;
-            byte[] _host_to_net = BitConverter.GetBytes(msg_len);
-            _host_to_net = BigEndianReader.CopyReversed(_host_to_net, 0, 4);
+            long length = plistBytes.Length;
+            byte[] lengthBytes = BitConverter.GetBytes(length);
+            lengthBytes = BigEndianReader.CopyReversed(lengthBytes, 0, 4);
 
-            if (AMDServiceConnectionSend(handle, _host_to_net, 4) != 4)
+            if (AMDServiceConnectionSend(handle, lengthBytes, 4) != 4)
             {
                 return false;
             }
-            return AMDServiceConnectionSend(handle, _data, _data.Length) == msg_len;
+            return AMDServiceConnectionSend(handle, plistBytes, plistBytes.Length) == length;
         }
 
         #endregion
 
         #region Buffer conversions
 
-        protected static byte[] ReverseBytes(byte[] _data)
+        protected static byte[] ReverseBytes(byte[] plistBytes)
         {
-            Array.Reverse(_data, 0, _data.Length);
-            return _data;
+            Array.Reverse(plistBytes, 0, plistBytes.Length);
+            return plistBytes;
         }
 
         #endregion

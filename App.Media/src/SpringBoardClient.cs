@@ -59,11 +59,11 @@ namespace App.Media
                     return null;
                 }
 
-                byte[] _size_endian = BitConverter.GetBytes(nameBytes.Length);
+                byte[] nameLengthBytes = BitConverter.GetBytes(nameBytes.Length);
 
-                _size_endian = ReverseBytes(_size_endian);
+                nameLengthBytes = ReverseBytes(nameLengthBytes);
 
-                if (AMDServiceConnectionSend(serviceHandle, _size_endian, 4) != 4)
+                if (AMDServiceConnectionSend(serviceHandle, nameLengthBytes, 4) != 4)
                 {
                     return null;
                 }
@@ -73,70 +73,70 @@ namespace App.Media
                 }
 
 
-                byte[] size = new byte[4];
+                byte[] imageSizeBytes = new byte[4];
 
-                if (AMDServiceConnectionReceive(serviceHandle, size, 4) != 4)
+                if (AMDServiceConnectionReceive(serviceHandle, imageSizeBytes, 4) != 4)
                 {
                     return null;
                 }
 
-                Array.Reverse(size, 0, size.Length);
+                Array.Reverse(imageSizeBytes, 0, imageSizeBytes.Length);
 
-                int _size = BitConverter.ToInt32(size, 0);
-                int cnt = 0;
-                if (_size <= 0)
+                int imageSize = BitConverter.ToInt32(imageSizeBytes, 0);
+                int received = 0;
+                if (imageSize <= 0)
                 {
                     return null;
                 }
                 try
                 {
-                    imageData = new byte[_size];
-                    cnt = AMDServiceConnectionReceive(serviceHandle, imageData, _size);
+                    imageData = new byte[imageSize];
+                    received = AMDServiceConnectionReceive(serviceHandle, imageData, imageSize);
                 }
                 catch
                 {
                     imageData = null;
                 }
-                if (imageData == null || imageData.Length == 0 || cnt <= 0)
+                if (imageData == null || imageData.Length == 0 || received <= 0)
                 {
                     return null;
                 }
 
-                if (cnt == _size)
+                if (received == imageSize)
                 {
                     return imageData;
                 }
                 else
                 {
-                    byte[] _dataResult = new byte[_size];
+                    byte[] assembledData = new byte[imageSize];
 
-                    int rcTotal = cnt;
-                    int _ccIndex = 0;
+                    int receivedTotal = received;
+                    int writeOffset = 0;
                     do
                     {
-                        int cIndex = _size > cnt ? cnt : _size;
+                        int copyLength = imageSize > received ? received : imageSize;
 
-                        Array.Copy(imageData, 0, _dataResult, _ccIndex, cIndex);
+                        Array.Copy(imageData, 0, assembledData, writeOffset, copyLength);
 
-                        _ccIndex += cIndex;
+                        writeOffset += copyLength;
 
-                        if (rcTotal >= _size)
+                        if (receivedTotal >= imageSize)
                         {
                             break;
                         }
                         else
                         {
-                            imageData = new byte[_size - rcTotal];
-                            cnt = AMDServiceConnectionReceive(serviceHandle, imageData, imageData.Length);
-                            if (cnt <= 0)
+                            imageData = new byte[imageSize - receivedTotal];
+                            received = AMDServiceConnectionReceive(serviceHandle, imageData, imageData.Length);
+                            if (received <= 0)
                             {
                                 return null;
                             }
-                            rcTotal = rcTotal + cnt;
+                            receivedTotal = receivedTotal + received;
                         }
                     }
                     while (true);
-                    imageData = _dataResult;
+                    imageData = assembledData;
                 }
             }
             catch (Exception)

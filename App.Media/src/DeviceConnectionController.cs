@@ -97,7 +97,7 @@ namespace App.Media
          internal Double Time;
       }
 
-      [UnmanagedFunctionPointerAttribute(CallingConvention.Cdecl)]
+      [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
       private delegate void NotificationCallback(ref NotificationCallbackInfo callbackInfo);
 
       private enum NotificationType : uint
@@ -132,22 +132,22 @@ namespace App.Media
       #endregion
       #region DllImports
 
-      [DllImportAttribute("MobileDevice.dll", EntryPoint="AMDSetLogLevel", CallingConvention=CallingConvention.Cdecl)]
+      [DllImport("MobileDevice.dll", EntryPoint="AMDSetLogLevel", CallingConvention=CallingConvention.Cdecl)]
       private static extern Int32 AMDSetLogLevel(Int32 level);
 
-      [DllImportAttribute("MobileDevice.dll", EntryPoint="AMDSetLogLevel", CallingConvention=CallingConvention.Cdecl)]
+      [DllImport("MobileDevice.dll", EntryPoint="AMDSetLogLevel", CallingConvention=CallingConvention.Cdecl)]
       private static extern Int32 AMDSetLogLevel(Int64 level);
 
-      [DllImportAttribute("MobileDevice.dll", EntryPoint="AMDeviceNotificationSubscribe", CallingConvention=CallingConvention.Cdecl)]
+      [DllImport("MobileDevice.dll", EntryPoint="AMDeviceNotificationSubscribe", CallingConvention=CallingConvention.Cdecl)]
       private static extern Int32 AMDeviceNotificationSubscribe(NotificationCallback callback, UInt32 unused0, UInt32 unused1, UInt32 options, out IntPtr subscriptionHandle);
 
-      [DllImportAttribute("MobileDevice.dll", EntryPoint="AMDeviceNotificationUnsubscribe", CallingConvention=CallingConvention.Cdecl)]
+      [DllImport("MobileDevice.dll", EntryPoint="AMDeviceNotificationUnsubscribe", CallingConvention=CallingConvention.Cdecl)]
       private static extern Int32 AMDeviceNotificationUnsubscribe(IntPtr subscriptionHandle);
 
       /// <summary>
       /// Runs CFRunLoop. Blocks current thread.
       /// </summary>
-      [DllImportAttribute("CoreFoundation.dll", EntryPoint="CFRunLoopRun", CallingConvention=CallingConvention.Cdecl)]
+      [DllImport("CoreFoundation.dll", EntryPoint="CFRunLoopRun", CallingConvention=CallingConvention.Cdecl)]
       public static extern UInt32 CFRunLoopRun();
 
       #endregion
